@@ -85,11 +85,11 @@ namespace Autodesk.AdvanceSteel.ASSettings
                     // "HKEY_CURRENT_USER\A\B", strValuename "Val" and strKeyFromRoot "A\B". The
                     // hive prefix is dropped for the lookup in this tree, and it is kept for
                     // fileData.Add, which strips it itself.
-                    string strkey = modifiedItem.TrimStart(Path.DirectorySeparatorChar);
-                    strkey = strkey.TrimEnd(Path.DirectorySeparatorChar);
-                    string strSubKey = strkey.Substring(0, strkey.LastIndexOf(Path.DirectorySeparatorChar));
-                    string strValuename = strkey.Substring(strkey.LastIndexOf(Path.DirectorySeparatorChar) + 1);
-                    string strKeyFromRoot = strSubKey.Substring(strkey.IndexOf(Path.DirectorySeparatorChar) + 1);
+                    string strkey = modifiedItem.TrimStart('\\');
+                    strkey = strkey.TrimEnd('\\');
+                    string strSubKey = strkey.Substring(0, strkey.LastIndexOf('\\'));
+                    string strValuename = strkey.Substring(strkey.LastIndexOf('\\') + 1);
+                    string strKeyFromRoot = strSubKey.Substring(strkey.IndexOf('\\') + 1);
                     ASSettingsKey.ValueType vt = ASSettingsKey.ValueType.Unknown;
                     // A value that is no longer in memory comes back null, and fileData.Add then
                     // ignores it.
@@ -160,7 +160,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
                         // Strip the hive prefix and separator, so "HKEY_LOCAL_MACHINE\Environment"
                         // becomes "Environment".
                         var strmodifiedKey = strKey.Substring(RootKey.Length);
-                        strmodifiedKey = strmodifiedKey.TrimStart(Path.DirectorySeparatorChar);
+                        strmodifiedKey = strmodifiedKey.TrimStart('\\');
                         _Root.Add(strmodifiedKey, strValueName, vt, strVal);
                     }
                 }
@@ -182,7 +182,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
             if (strKey.StartsWith(RootKey))
             {
                 string strKey1 = strKey.Substring(RootKey.Length);
-                strKey1 = strKey1.TrimStart(Path.DirectorySeparatorChar);
+                strKey1 = strKey1.TrimStart('\\');
                 string val = _Root.Get(strKey1, strValue, out vt);
                 switch (vt)
                 {
@@ -254,7 +254,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
             if (strKey.StartsWith(RootKey))
             {
                 string keyForDelete = strKey.Substring(RootKey.Length);
-                keyForDelete = keyForDelete.TrimStart(Path.DirectorySeparatorChar);
+                keyForDelete = keyForDelete.TrimStart('\\');
                 _Root.Remove(keyForDelete);
             }
         }
@@ -268,7 +268,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
             if (strKey.StartsWith(RootKey))
             {
                 string strChildKey = strKey.Substring(RootKey.Length);
-                strChildKey = strChildKey.TrimStart(Path.DirectorySeparatorChar);
+                strChildKey = strChildKey.TrimStart('\\');
                 return _Root.GetAllChildKeyNames(strChildKey, bLeafs);
             }
             return new List<string>();
@@ -284,7 +284,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
             {
                 string strFullPath = RootKey;
                 string strChildKey = strKey.Substring(RootKey.Length);
-                strChildKey = strChildKey.TrimStart(Path.DirectorySeparatorChar);
+                strChildKey = strChildKey.TrimStart('\\');
                 _Root.GetAllChildKeyNames(strChildKey, strFullPath, ref dict);
             }
         }

@@ -85,7 +85,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
             if (synch is null)
                 return defaultValue;
             synch.SynchronizeMemWithHDD();
-            if (synch.Data.Deleted.Contains(keyName + Path.DirectorySeparatorChar + valueName))
+            if (synch.Data.Deleted.Contains(keyName + '\\' + valueName))
                 return defaultValue;
 
             object retobj = synch.Data.Get(keyName, valueName, defaultValue, out vt);
@@ -190,7 +190,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
         /// </summary>
         private void InternalSetValue(string keyName, string valueName, object value, ASSettingsKey.ValueType valueKind)
         {
-            var strFullKey = keyName + Path.DirectorySeparatorChar + valueName;
+            var strFullKey = keyName + '\\' + valueName;
             var synch = GetSynchronizer(strFullKey);
             if (synch is null)
                 return;

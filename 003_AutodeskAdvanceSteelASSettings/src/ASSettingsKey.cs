@@ -110,10 +110,10 @@ namespace Autodesk.AdvanceSteel.ASSettings
         /// </summary>
         internal void Add(string strKey, string strValue, ValueType type, string val)
         {
-            List<string> words = strKey.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> words = strKey.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (words.Count == 0)
             {
-                strValue = strValue.Replace(Path.DirectorySeparatorChar.ToString(), "");
+                strValue = strValue.Replace(@"\", "");
                 ASSettingsKey.Entry ent = new ASSettingsKey.Entry() { Name = strValue, Type = type, Value = val };
                 Values[strValue] = ent;
                 return;
@@ -147,7 +147,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
         {
             int ind = strFullKey.IndexOf(strFirstKeyName);
             string strNewKey = strFullKey.Substring(ind + strFirstKeyName.Length);
-            return strNewKey.TrimStart(Path.DirectorySeparatorChar);
+            return strNewKey.TrimStart('\\');
         }
 
         /// <summary>
@@ -157,10 +157,10 @@ namespace Autodesk.AdvanceSteel.ASSettings
         internal string Get(string strKey, string strValue, out ValueType vt)
         {
             vt = ValueType.Unknown;
-            List<string> words = strKey.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> words = strKey.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (words.Count == 0)
             {
-                strValue = strValue.Replace(Path.DirectorySeparatorChar.ToString(), "");
+                strValue = strValue.Replace(@"\", "");
                 if (Values.ContainsKey(strValue))
                 {
                     var ent = Values[strValue];
@@ -187,7 +187,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
         /// </summary>
         internal void Remove(string strKey)
         {
-            List<string> words = strKey.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> words = strKey.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (words.Count == 1) // found it
             {
                 if (Subkeys.ContainsKey(words[0]))
@@ -209,7 +209,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
 
         internal List<string> GetAllChildKeyNames(string strKey, bool bLeafs)
         {
-            List<string> words = strKey.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> words = strKey.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (words.Count == 0)
             {
                 if (bLeafs)
@@ -234,7 +234,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
         /// </summary>
         internal void GetAllChildKeyNames(string strKey, string strFullPath, ref Dictionary<string, List<string>> dict)
         {
-            List<string> words = strKey.Split(new char[] { Path.DirectorySeparatorChar }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<string> words = strKey.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             if (words.Count == 0)
             {
                 foreach (var kk in Subkeys.Keys)

@@ -62,7 +62,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
                 bool bUser = false;
                 // The user value is used only when it was actually found in the user environment.
                 // Otherwise the machine BinPath is read and the same Images suffix is appended.
-                string sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_UserEnvironment, "BinPath", "", out bUser) + @"\Steel\Support\Images\";
+                string sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_UserEnvironment, "BinPath", "", ref bUser) + @"\Steel\Support\Images\";
                 if (!bUser)
                     sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_MachineEnvironment, "BinPath", "") + @"\Steel\Support\Images\";
                 return sPath;
@@ -75,7 +75,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
             {
                 bool bUser = false;
                 // A per-user DataPath overrides the machine one, even if it holds an empty string.
-                string sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_UserEnvironment, "DataPath", "", out bUser);
+                string sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_UserEnvironment, "DataPath", "", ref bUser);
                 if (!bUser)
                     sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_MachineEnvironment, "DataPath", "");
                 return sPath;
@@ -88,7 +88,7 @@ namespace Autodesk.AdvanceSteel.ASSettings
             {
                 bool bUser = false;
                 // Same user-then-machine precedence as DataPath.
-                string sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_UserEnvironment, "AddPath", "", out bUser);
+                string sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_UserEnvironment, "AddPath", "", ref bUser);
                 if (!bUser)
                     sPath = (string)ASSettingsHandler.Instance.GetValue(ASSettingsPath_MachineEnvironment, "AddPath", "");
                 return sPath;
@@ -202,13 +202,13 @@ namespace Autodesk.AdvanceSteel.ASSettings
                 // InvalidCastException.
                 int lang = (int)ASSettingsHandler.Instance.GetValue(ASSettingsPath_UserEnvironment, "Language",
                                                                     9,  // default to English
-                                                                    out bUser);
+                                                                    ref bUser);
                 // The machine value is read only when the user environment has no Language entry.
                 // The default of 9 applies when neither has one.
                 if (!bUser)
                     lang = (int)ASSettingsHandler.Instance.GetValue(ASSettingsPath_MachineEnvironment, "Language",
                                                                     9,  // default to English
-                                                                    out bUser);
+                                                                    ref bUser);
                 return lang;
             }
         }
@@ -393,9 +393,8 @@ namespace Autodesk.AdvanceSteel.ASSettings
             {
                 // Builds a full hive path such as
                 // "HKEY_LOCAL_MACHINE\SOFTWARE\Autodesk\SharedComponents\2026", which
-                // Registry.GetValue requires. The trailing separator in ascRegKey is harmless to
-                // Path.Combine.
-                string ascPath = Path.Combine(Registry.LocalMachine.Name, ascRegKey, ascMajorVersion);
+                // Registry.GetValue requires. ascRegKey ends with its separator.
+                string ascPath = Registry.LocalMachine.Name + @"\" + ascRegKey + ascMajorVersion;
                 string asccoresetuppath = Registry.GetValue(ascPath, "InstallPath", null) as string;
                 // The version subfolder is only appended when the base install folder really
                 // exists on disk.
