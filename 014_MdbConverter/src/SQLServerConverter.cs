@@ -20,7 +20,7 @@ namespace MdbConverter
         /// Placeholder {0} is the database name used as Initial Catalog and {1} the .mdf path to
         /// attach; both are filled with String.Format, not interpolation.
         /// </summary>
-        private static String connectionStringWithDb = $"Data Source={defaultSQLServer};AttachDBFileName={1};Initial Catalog={0};Integrated Security=True;";
+        private static String connectionStringWithDb = "Data Source=" + defaultSQLServer + ";AttachDBFileName={1};Initial Catalog={0};Integrated Security=True;";
         private String connectionString;
         public SQLServerConverter(string _dbPath, DataSet _sourceDataset) : base(_dbPath, _sourceDataset)
         {

@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.IO;
+
+namespace ASRepository.Migration
+{
+    /// <summary>
+    /// Brings database files of earlier releases into the engine's format and keeps the working
+    /// copies it makes, so that they can be removed after use.
+    /// </summary>
+    public static class DatabaseMigration
+    {
+        /// <summary>
+        /// Files made by MigrateMdb and CreateFileCopy since the last cleanup.
+        /// </summary>
+        public static List<string> _dbUpgradedList = new List<string>();
+
+        /// <summary>
+        /// Writes the database beside the source with the engine's extension (a copy under the temp
+        /// folder when the source has that extension already) and opens it once through the engine.
+        /// Returns the new path, or an empty string when the engine can't read the source.
+        /// translateDatabase is not used.
+        /// </summary>
+        public static string MigrateMdb(string dbPath, bool translateDatabase)
+        {
+            IDatabase db = DatabaseFactory.CreateDatabase();
+            string newPath = Path.ChangeExtension(dbPath, db.GetDatabaseFileExtension());
+            try
+            {
+                if (string.Equals(Path.GetFullPath(newPath), Path.GetFullPath(dbPath), StringComparison.OrdinalIgnoreCase))
+                    return CreateFileCopy(dbPath);
+
+                // the engine must be able to read the source
+                using (DbConnection source = db.CreateConnection(new DbFile(dbPath)))
+                {
+                    source.Open();
+                    source.GetSchema("Tables");
+                }
+                db.DetachDatabase(new DbFile(dbPath), true);
+                File.Copy(dbPath, newPath, true);
+                _dbUpgradedList.Add(newPath);
+                return newPath;
+            }
+            catch (Exception ex)
+            {
+                ExceptionLogger.LogException("DatabaseMigration.log", ex, "MigrateMdb " + dbPath);
+                return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// Copies the file under the temp folder for work on it and remembers the copy.
+        /// </summary>
+        public static string CreateFileCopy(string dbPath)
+        {
+            string copyPath = Path.Combine(Path.GetTempPath(),
+                Path.GetFileNameWithoutExtension(dbPath) + "_" + Guid.NewGuid().ToString("N") + Path.GetExtension(dbPath));
+            File.Copy(dbPath, copyPath);
+            _dbUpgradedList.Add(copyPath);
+            return copyPath;
+        }
+
+        /// <summary>
+        /// Detaches and deletes the files made since the last cleanup, with their log files.
+        /// </summary>
+        public static void CleanupSQLUpgradedDatabases()
+        {
+            IDatabase db = DatabaseFactory.CreateDatabase();
+            foreach (string dbPath in _dbUpgradedList)
+            {
+                try
+                {
+                    db.DetachDatabase(new DbFile(dbPath), true);
+                    File.Delete(dbPath);
+                    File.Delete(Path.Combine(Path.GetDirectoryName(dbPath),
+                        Path.GetFileNameWithoutExtension(dbPath) + "_log." + db.GetDatabaseLogFileExtension()));
+                }
+                catch (Exception ex)
+                {
+                    ExceptionLogger.LogException("DatabaseMigration.log", ex, "Cleanup " + dbPath);
+                }
+            }
+            _dbUpgradedList.Clear();
+        }
+
+        /// <summary>
+        /// Opening a file of an older engine version upgrades it for good, so the file is saved
+        /// once as &lt;file&gt;.bak before it is used.
+        /// </summary>
+        public static void CreateDBBackupForOldSQLVersions(string dbPath)
+        {
+            string backupPath = dbPath + ".bak";
+            if (File.Exists(dbPath) && !File.Exists(backupPath))
+                File.Copy(dbPath, backupPath);
+        }
+    }
+}
