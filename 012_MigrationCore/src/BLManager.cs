@@ -1061,17 +1061,17 @@ namespace MigrationCore
 
             DatabaseHandler.DetachDatabaseWithRetry(sourcePath);
 
-            DbConnection destinationConnection = DatabaseHandler.GetConnection(eDatabase.Details);
+            DbConnection destinationConnection = DatabaseHandler.GetConnection(eDatabase.AstorDetailsBase);
             DbConnection sourceConnection = DatabaseHandler.GetSourceConnection(sourcePath, updateVersion: true, isMasterDB: true);
             logs.Add(HandleTableMigration(sourceConnection, destinationConnection, "DetAcadSettings"));
 
-            destinationConnection = DatabaseHandler.GetConnection(eDatabase.Details);
+            destinationConnection = DatabaseHandler.GetConnection(eDatabase.AstorDetailsBase);
             sourceConnection = DatabaseHandler.GetSourceConnection(sourcePath, updateVersion: true, isMasterDB: true);
             // DetObjQualifier is matched by RunName, with the update flag set to true for key
             // copying.
             logs.Add(HandleTableMigrationNoPK(sourceConnection, destinationConnection, "DetObjQualifier", "RunName", true));
 
-            destinationConnection = DatabaseHandler.GetConnection(eDatabase.Details);
+            destinationConnection = DatabaseHandler.GetConnection(eDatabase.AstorDetailsBase);
             sourceConnection = DatabaseHandler.GetSourceConnection(sourcePath, updateVersion: true, isMasterDB: true);
             logs.Add(HandleTableMigration(sourceConnection, destinationConnection, "DetObjQualifierFilter"));
             return logs;

@@ -85,7 +85,7 @@ namespace MigrationCore
         /// <param name="sourceTable">source Table</param>
         /// <param name="shouldUpdate">should overwrite existing row</param>
         /// <returns>log item</returns>
-        public static LogItem MergeTable(DbConnection destinationConnection, string tableName, DataTable sourceTable, bool shouldUpdate)
+        public static LogItem MergeTable(DbConnection destinationConnection, string tableName, DataTable sourceTable, bool shouldUpdate = false)
         {
             LogItem logItem = new LogItem();
             logItem.Message = string.Format(Resource.DBCoreSuccess1, tableName);
@@ -567,7 +567,7 @@ namespace MigrationCore
             return DatabaseFactory.CreateDatabase().CreateConnection(eDB);
         }
 
-        public static DbConnection GetSourceConnection(string dbPath, bool addToCleaner = true, bool translateDatabase = false)
+        public static DbConnection GetSourceConnection(string dbPath, bool addToCleaner = true, bool translateDatabase = false, bool updateVersion = false, bool isMasterDB = false)
         {
             IDatabase accessDatabase = DatabaseFactory.CreateDatabase();
             // Converts the source file into a new copy, and the connection reads that copy. With

@@ -229,12 +229,12 @@ namespace MigrationCore
             }
 
 
-            // IsChecked is read with .Value, so every category must hold a non-null value here; a
-            // null three-state value would throw.
+            // A category counts only when it is both enabled and checked, so a UI customization
+            // disabled by an unchecked add-in category does not run.
             var checkedItems = 0;
             foreach(var category in cmd.Categories)
             {
-                if(category.IsChecked.Value)
+                if(cmd.IsCategoryChecked(category.CategoryID))
                 {
                     checkedItems++;
                 }
@@ -254,7 +254,7 @@ namespace MigrationCore
 
             // Only the IDs of checked categories are passed to the worker, in the order they were
             // added in InitDataCategories, which fixes the order in which migrations run.
-            var itemsToMove = cmd.Categories.Where(ci => ci.IsChecked.Value).Select(ci => ci.CategoryID).ToArray();
+            var itemsToMove = cmd.Categories.Where(ci => cmd.IsCategoryChecked(ci.CategoryID)).Select(ci => ci.CategoryID).ToArray();
 
             // The migration runs on a worker thread so the UI stays responsive; every control
             // access inside it goes through Dispatcher.Invoke because WPF controls may only be

@@ -51,7 +51,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Please start AutoCAD before the migration process.
+        ///   Looks up a localized string similar to Please close AutoCAD before the migration process.
         /// </summary>
         public static string acadStartedError {
             get {
@@ -69,7 +69,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Advance Detailing tables.
+        ///   Looks up a localized string similar to Advance Detailing tables: {0}.
         /// </summary>
         public static string AdvanceDetailingError {
             get {
@@ -96,7 +96,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Astor AddIn tables.
+        ///   Looks up a localized string similar to Astor AddIn tables: {0}.
         /// </summary>
         public static string AstorAddInError {
             get {
@@ -123,7 +123,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Astor Base Attributes tables.
+        ///   Looks up a localized string similar to Astor Base Attributes tables: {0}.
         /// </summary>
         public static string AstorBaseAttributesError {
             get {
@@ -177,7 +177,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Bolts tables.
+        ///   Looks up a localized string similar to Bolts tables: {0}.
         /// </summary>
         public static string BoltsError {
             get {
@@ -276,7 +276,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Compound Profiles tables.
+        ///   Looks up a localized string similar to Compound Profiles tables: {0}.
         /// </summary>
         public static string CompuondProfilesError {
             get {
@@ -357,7 +357,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Source tables are either null or empty: .
+        ///   Looks up a localized string similar to Source tables are either null or empty: {0}.
         /// </summary>
         public static string dbBackUpError1 {
             get {
@@ -366,7 +366,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Attempting to flush destination tables.
+        ///   Looks up a localized string similar to Attempting to flush destination tables: {0}.
         /// </summary>
         public static string dbBackUpError2 {
             get {
@@ -375,7 +375,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error... could not flush destination tables.
+        ///   Looks up a localized string similar to Error... could not flush destination tables: {0}.
         /// </summary>
         public static string dbBackUpError3 {
             get {
@@ -384,7 +384,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Source table: .
+        ///   Looks up a localized string similar to Source table: {0}.
         /// </summary>
         public static string dbBackUpError4 {
             get {
@@ -393,7 +393,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error... could not flush destination tables from path.
+        ///   Looks up a localized string similar to Error... could not flush destination tables from path: {0}.
         /// </summary>
         public static string dbBackUpError5 {
             get {
@@ -431,7 +431,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Unable to update the AstorDB.
+        ///   Looks up a localized string similar to Unable to update the AstorDB: {0}.
         /// </summary>
         public static string DBCoreError1 {
             get {
@@ -450,7 +450,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to DB Backup: Attempting to source  database.
+        ///   Looks up a localized string similar to DB Backup: Attempting to source {0} database.
         /// </summary>
         public static string DBCoreSuccess1 {
             get {
@@ -459,7 +459,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error... could not create new table: .
+        ///   Looks up a localized string similar to Error... could not create new table: {0} {1}.
         /// </summary>
         public static string dbErrorCreateNewTable {
             get {
@@ -487,7 +487,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Found: {0}.
+        ///   Looks up a localized string similar to Not Found: {0}.
         /// </summary>
         public static string dbErrorTableNotFound2 {
             get {
@@ -505,7 +505,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Defaults tables.
+        ///   Looks up a localized string similar to Defaults tables: {0}.
         /// </summary>
         public static string DefaultsError {
             get {
@@ -615,7 +615,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Gratings tables.
+        ///   Looks up a localized string similar to Gratings tables: {0}.
         /// </summary>
         public static string GratingsError {
             get {
@@ -660,7 +660,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Joint tables.
+        ///   Looks up a localized string similar to Joint tables: {0}.
         /// </summary>
         public static string JointError {
             get {
@@ -678,7 +678,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Joints GUI tables.
+        ///   Looks up a localized string similar to Joints GUI tables: {0}.
         /// </summary>
         public static string JointsGUIError {
             get {
@@ -840,7 +840,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to \log\ast_migration_log.txt.
+        ///   Looks up a localized string similar to ast_migration_log_{0}.txt.
         /// </summary>
         public static string logName {
             get {
@@ -912,7 +912,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Profiles tables.
+        ///   Looks up a localized string similar to Profiles tables: {0}.
         /// </summary>
         public static string ProfilesError {
             get {
@@ -984,7 +984,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Support Files tables.
+        ///   Looks up a localized string similar to Support Files tables: {0}.
         /// </summary>
         public static string SupportFilesError {
             get {
@@ -1093,7 +1093,7 @@ namespace MigrationCore.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to UI Customization.
+        ///   Looks up a localized string similar to UI Customization: {0}.
         /// </summary>
         public static string UICustomizationError {
             get {

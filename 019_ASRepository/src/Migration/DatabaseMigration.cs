@@ -54,8 +54,9 @@ namespace ASRepository.Migration
         /// </summary>
         public static string CreateFileCopy(string dbPath)
         {
-            string copyPath = Path.Combine(Path.GetTempPath(),
-                Path.GetFileNameWithoutExtension(dbPath) + "_" + Guid.NewGuid().ToString("N") + Path.GetExtension(dbPath));
+            // The copy keeps the file's name, in a folder of its own under the temp folder.
+            string copyPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), Path.GetFileName(dbPath));
+            Directory.CreateDirectory(Path.GetDirectoryName(copyPath));
             File.Copy(dbPath, copyPath);
             _dbUpgradedList.Add(copyPath);
             return copyPath;
