@@ -36,7 +36,7 @@ namespace Advance.AdvDataPanel
         }
         internal string SettingsFilePath
         {
-            get { return m_strThemeDataPath + "UXThemeSettings_User.xml"; }
+            get { return m_strThemeDataPath + System.IO.Path.DirectorySeparatorChar + "UXThemeSettings_User.xml"; }
         }
         internal SettingsData GeneralSettings { get; set; }
         internal string ResourceDllName { get; set; }

@@ -163,6 +163,14 @@ namespace ManagementTools
         }
 
         /// <summary>
+        /// Takes a control prompt and returns it's value
+        /// </summary>
+        public static string ReadPrompt(string promptId)
+        {
+            return ReadPrompt(promptId, PromptClass.MTControl);
+        }
+
+        /// <summary>
         /// Takes a access prompt and returns it's value
         /// </summary>
         /// <param name="promptId"></param>

@@ -14,6 +14,9 @@ namespace ManagementTools
   using System.Windows.Input;
   using System.Windows.Media;
   using Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess;
+  // The prompt reader and message box of this part were named by their older namespaces.
+  using ASDbBrowser = ManagementTools;
+  using ASMenuWindow = ManagementTools;
 
   /// <summary>
   /// Interaction logic for TableEditor.xaml

@@ -88,6 +88,8 @@ namespace ManagementTools
     public class CustomDataGrid : DataGrid
     {
         static CustomDataGrid() {
+            CommandManager.RegisterClassCommandBinding(typeof(CustomDataGrid),
+                new CommandBinding(ApplicationCommands.Paste, new ExecutedRoutedEventHandler(OnExecutedPaste), new CanExecuteRoutedEventHandler(OnCanExecutePaste)));
         }
 
         private static void OnCanExecutePaste(object target, CanExecuteRoutedEventArgs args) {

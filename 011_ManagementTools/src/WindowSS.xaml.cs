@@ -1169,8 +1169,8 @@ namespace ManagementTools
             // Every cached table is reloaded after import, because imported rows can add names,
             // grades, diameters and sources.
             StudSources = astBase.GetSourcesTable();
-            StudDiameters = astBase.GetDiametersTable();
-            StudGrades = astBase.GetGradeTable();
+            StudDiameters = astBase.GetStudDiametersTable();
+            StudGrades = astBase.GetStudGradeTable();
             StudSettings = astBase.GetSetBoltsTable();
             StudSettingsConv = astBase.GetConvertedSetBoltsTable(MTUnits.Instance.Units);
 

@@ -52,7 +52,7 @@ namespace Autodesk.AdvanceSteel.BomViewer
          System.Text.Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
          Application.EnableVisualStyles();
          Application.SetCompatibleTextRenderingDefault(false);
-         Application.SetHighDpiMode(HighDpiMode.UnawareGdiScaled);
+         Application.SetHighDpiMode(HighDpiMode.DpiUnawareGdiScaled);
          ASSettings.ASSettingsUtils.AddCountrySuffixToPath();
          // The Path is extended before the managed components and the type library load, so DLLs
          // they pull in can be found through it.

@@ -141,7 +141,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
           writer += _dstvTemplate.Separator + sTag;
         }
       }
-      else if (getType() == BomLogicItem.LogicItemType.kBoltSite)
+      else if (getType() == LogicItemType.kBoltSite)
       {
         if (!m_bExists)
         {

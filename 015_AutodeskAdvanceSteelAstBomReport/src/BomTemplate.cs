@@ -126,7 +126,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
         /// <summary>
         /// Templates from the default database are read-only unless DSC mode is on.
         /// </summary>
-        public bool IsReadOnly { get { return Location == eReportLocation.kDefaultDatabase && !BomDbAccess.DSCMode; } }
+        public bool IsReadOnly { get { return Location == eReportLocation.kAdvance && !BomDbAccess.DSCMode; } }
         public string SavedFilePath
         {
             get { return m_SavedFilePath; }
@@ -486,8 +486,10 @@ namespace Autodesk.AdvanceSteel.AstBomReport
                     result = modelExtractPath;
                 }
                 // Every exception from the transform is caught above, so the COM object is
-                // released whether or not the transform succeeded.
-                Marshal.ReleaseComObject(xslutil);
+                // released whether or not the transform succeeded. Only a COM object can be
+                // released; a managed XsltUtils made ReleaseComObject throw.
+                if (Marshal.IsComObject(xslutil))
+                    Marshal.ReleaseComObject(xslutil);
             }
             return result;
         }
@@ -978,7 +980,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 
                 // Unknown operations show the viewer. The path the user saved to is kept for the
                 // caller.
-                case eOperation.kView:
+                case eOperation.kViewer:
                 default:
                     frmViewerForm myViewer = new frmViewerForm(this);
                     myViewer.ShowDialog();

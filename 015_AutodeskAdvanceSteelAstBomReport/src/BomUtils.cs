@@ -217,7 +217,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
               string ss2 = s2[iPos];
               if (!string.IsNullOrEmpty(ss1) && !string.IsNullOrEmpty(ss2))
               {
-                if (sorting.SortType[iPos] == eSortType.kStandard)
+                if (sorting.SortType[iPos] == eSortType.kAlphaNumeric)
                 {
                   nR = BomUtils.isLower(ss1, ss2, sorting.SortDirection[iPos] == eSortingDirection.kUp);
                   // isLower has already applied the direction, so this undoes it. Every column is

@@ -697,7 +697,7 @@ namespace Advance.AdvPalette
 					RelativeX = relativeP.X;
 					RelativeY = relativeP.Y;
 
-					m_PaletteWindow.MoveItemChanged(this, isMouseDown: false, isFirstClick: true);
+					m_PaletteWindow.MoveItemChanged(this, bMovingStopped: false, bMovingJustStarted: true);
 				}
 			}
 		}
@@ -717,7 +717,7 @@ namespace Advance.AdvPalette
 				spDeleteItem.Visibility = Visibility.Visible;
 				StartItemAnimation();
 
-				m_PaletteWindow.MoveItemChanged(this, isMouseDown: true, false);
+				m_PaletteWindow.MoveItemChanged(this, bMovingStopped: true, false);
 
 				FirstClick = true;
 
@@ -759,7 +759,7 @@ namespace Advance.AdvPalette
 					// Capture is re-taken on each move so the drag keeps getting events when the
 					// pointer leaves the item.
 					Mouse.Capture(this);
-					m_PaletteWindow.MoveItemChanged(this, isMouseDown: false, false);
+					m_PaletteWindow.MoveItemChanged(this, bMovingStopped: false, false);
 				}
 			}
 		}
@@ -775,7 +775,7 @@ namespace Advance.AdvPalette
 				spDeleteItem.Visibility = Visibility.Visible;
 				StartItemAnimation();
 
-				m_PaletteWindow.MoveItemChanged(this, isMouseDown: true, false);
+				m_PaletteWindow.MoveItemChanged(this, bMovingStopped: true, false);
 
 				if (m_PaletteWindow.DuringDragMoveItem)
 				{

@@ -51,7 +51,8 @@ namespace ManagementTools.Defaults
                         pos2 = data.IndexOf("\"\"", pos2 + 2);
                     } while (pos1 == pos2);
                     values.Add(data.Substring(1, pos1 - 1));
-                    data = data.Substring(pos1 + 2);
+                    // The last field of a line has no comma after its closing quote.
+                    data = pos1 + 2 < data.Length ? data.Substring(pos1 + 2) : string.Empty;
                 }
                 
                 else if (data.IndexOf(",") != -1)
