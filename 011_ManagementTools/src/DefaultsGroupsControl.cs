@@ -28,6 +28,9 @@ namespace ManagementTools
             TreeViewItem group = new TreeViewItem();
             group.Header = groupName;
             group.Style = this.TryFindResource("DefaultsMasterGroupTreeStyle") as Style;
+            // A group shows once it has a sub-group; hidden groups and groups whose settings are
+            // all filtered out get none.
+            group.Visibility = Visibility.Collapsed;
             _tree.Items.Add(group);
         }
 
@@ -51,6 +54,7 @@ namespace ManagementTools
                 subGroup.Style = this.TryFindResource("DefaultsSubGroupTreeStyle") as Style;
                 subGroup.Selected += SubGroup_Selected;
                 group.Items.Add(subGroup);
+                group.Visibility = Visibility.Visible;
             }
             subGroup.PropertyKeys.Add(new KeyValuePair<string, DefaultsWindow.DefaultDb>(key, table));
         }

@@ -235,10 +235,10 @@ namespace ManagementTools
 
             TxtCurrentProfile.Text = CbProfileList.SelectedItem as string;
             // No usable current profile was found. The first entry becomes current and its tables
-            // are copied onto the unsuffixed set. Items[0] throws if the list is empty.
+            // are copied onto the unsuffixed set. With no profile at all, nothing is selected.
             if(CbProfileList.SelectedItem == null)
             {
-                if(!string.IsNullOrEmpty(CbProfileList.Items[0] as string))
+                if(CbProfileList.Items.Count > 0 && !string.IsNullOrEmpty(CbProfileList.Items[0] as string))
                 {
                     CbProfileList.SelectedIndex = 0;
                 }

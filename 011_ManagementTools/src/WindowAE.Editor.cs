@@ -83,6 +83,9 @@ namespace ManagementTools
 
             InitializePrompts();
             loadSideBar();
+            // A new anchor's name is shown in the name combo before it is in the list.
+            cboAnchorName.IsEditable = true;
+            cboAnchorName.IsReadOnly = true;
 
             DataTable types = astBase.ReadTable("AnchorTypes");
             cboAnchorTypes.ItemsSource = types.DefaultView;

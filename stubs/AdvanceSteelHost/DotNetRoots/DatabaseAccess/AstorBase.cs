@@ -4,7 +4,7 @@
 // Tables used here:
 //   StudStandards ([Standard] PK, [RunName], [Author]); studs keep their length rows in SetBolts
 //     ([Standard], [Material] = grade, [Diameter], [Length], [A], [B], [Corners], [Source], [Author]),
-//   StudGrades ([Key] PK, [RunName], [Author]), StudDiameters ([Diameter] REAL PK, [Display]),
+//   StudGrades ([Key] PK, [RunName], [Author]), StudDiameters ([Diameter] REAL PK, [DisplayDiameter]: the text the user gave to show),
 //   StudDiameterParameters ([Diameter], [Increment], [Along], [Across]; PK the first two),
 //   StudRelations ([Standard], [Material], [Diameter]; all PK),
 //   Material ([Key] PK, [Name], [GroupID] INT, [Density], [Norm], [Author], [Drawing], [Fy], [Fu], [E]),
@@ -98,9 +98,9 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
         public void SaveStudGradeTable(DataTable table) => SaveTable(table);
 
         public DataTable GetStudDiametersTable() => ReadTable("StudDiameters");
-        public DataTable getStudDiameters(out string valueColumn, out string displayColumn) { valueColumn = "Diameter"; displayColumn = "Display"; return ReadTable("StudDiameters"); }
+        public DataTable getStudDiameters(out string valueColumn, out string displayColumn) { valueColumn = "Diameter"; displayColumn = "DisplayDiameter"; return ReadTable("StudDiameters"); }
         public string CreateSearchParameters4StudDiameters(double diameter) => "[Diameter] = " + Number(diameter);
-        public void CreateStudDiametersRow(DataRow row, double diameter, string display) { row["Diameter"] = diameter; row["Display"] = display; }
+        public void CreateStudDiametersRow(DataRow row, double diameter, string display) { row["Diameter"] = diameter; row["DisplayDiameter"] = display; }
         public void SaveStudDiametersTable(DataTable table) => SaveTable(table);
 
         public DataTable GetStudDiameterParametersTable() => ReadTable("StudDiameterParameters");

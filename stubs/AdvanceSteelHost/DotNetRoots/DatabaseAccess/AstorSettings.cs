@@ -1,7 +1,7 @@
 // Stand-in for the host's settings database singleton AstorSettings (Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess),
 // working on the tables of eDatabase.AstorSettings: the default values (Default_INT/DBL/STR, also per profile as
 // Default_X_<profile> and Default_X_Original) and the list of defaults profiles, kept in the table
-// Default_Profiles ([Name] TEXT, [IsCurrent] INT).
+// Default_Profiles ([Name] TEXT, [IsCurrent] INT), made empty on first use when missing.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -13,7 +13,8 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
 {
     public partial class AstorSettings : DatabaseAccessBasis
     {
-        private const string ProfilesTable = "Default_Profiles";
+        private const string ProfilesTableName = "Default_Profiles";
+        private bool _profilesTableChecked;
 
         private static AstorSettings _instance;
         private readonly Dictionary<string, string> _defaultStrings = new Dictionary<string, string>();
@@ -40,6 +41,20 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
         public void ResetCache()
         {
             _defaultStrings.Clear();
+        }
+
+        /// <summary>The profiles table, created when the database has none yet.</summary>
+        private string ProfilesTable
+        {
+            get
+            {
+                if (!_profilesTableChecked && !ASRepository.DatabaseAccess.DoesTableExists(GetDatabase(), ProfilesTableName))
+                {
+                    Execute("CREATE TABLE [" + ProfilesTableName + "] ([Name] NVARCHAR(128) PRIMARY KEY, [IsCurrent] INT)");
+                }
+                _profilesTableChecked = true;
+                return ProfilesTableName;
+            }
         }
 
         public string[] GetDefaultsProfiles()
@@ -86,7 +101,7 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
                 table.Clear();
             }
             table.TableName = target;
-            AddTable(table);
+            CreateTable(table);
         }
 
         public void RenameTable(string oldName, string newName)
@@ -104,10 +119,27 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
         }
 
         /// <summary>
+        /// Puts the rows of the table into the database table of its name: an existing table keeps
+        /// its columns and gets these rows instead of its own; a missing one is created.
+        /// </summary>
+        public void AddTable(DataTable table)
+        {
+            if (ASRepository.DatabaseAccess.DoesTableExists(GetDatabase(), table.TableName))
+            {
+                Execute("DELETE FROM [" + table.TableName + "]");
+                InsertRows(table, table.TableName);
+            }
+            else
+            {
+                CreateTable(table);
+            }
+        }
+
+        /// <summary>
         /// Creates the table under table.TableName from its columns and primary key, replacing an
         /// existing one, and inserts its rows.
         /// </summary>
-        public void AddTable(DataTable table)
+        private void CreateTable(DataTable table)
         {
             DropTable(table.TableName);
             IDatabase db = DatabaseFactory.CreateDatabase();
