@@ -1,16 +1,14 @@
 // Stand-in for the host's Ole32 helpers (Autodesk.AdvanceSteel.DotNetRoots.Ole32): the running object
-// table and bind contexts of ole32.
-using System.Runtime.InteropServices;
+// table and bind contexts of ole32. ole32 does not exist here; the table is the file-backed stand-in
+// RunningObjectTable (Ole32.Rot.cs), shared between processes.
 using System.Runtime.InteropServices.ComTypes;
 
 namespace Autodesk.AdvanceSteel.DotNetRoots
 {
     public static partial class Ole32
     {
-        [DllImport("ole32.dll", PreserveSig = false)]
-        public static extern IRunningObjectTable GetRunningObjectTable(int reserved);
+        public static IRunningObjectTable GetRunningObjectTable(int reserved) => new RunningObjectTable();
 
-        [DllImport("ole32.dll", PreserveSig = false)]
-        public static extern IBindCtx CreateBindCtx(int reserved);
+        public static IBindCtx CreateBindCtx(int reserved) => new BindCtx();
     }
 }
