@@ -133,31 +133,8 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
         /// <summary>Carries the changed, added and deleted rows of the converted definitions over to the raw table (by ID).</summary>
         public void ConvertAnchorsDefinitionRows(DataTable conv, DataTable raw, UnitsSet units)
         {
-            Unit unit = units.GetUnit(Unit.eUnitType.kDistance);
-            foreach (DataRow row in conv.Rows)
-            {
-                if (row.RowState == DataRowState.Unchanged) continue;
-                DataRow target = row.RowState == DataRowState.Added ? null
-                    : raw.Select("[ID] = " + Convert.ToInt32(row["ID", DataRowVersion.Original])).FirstOrDefault();
-                if (row.RowState == DataRowState.Deleted)
-                {
-                    target?.Delete();
-                    continue;
-                }
-                if (target == null)
-                {
-                    target = raw.NewRow();
-                    raw.Rows.Add(target);
-                }
-                foreach (DataColumn column in conv.Columns)
-                {
-                    object value = row[column];
-                    if (AnchorDefinitionDistanceColumns.Contains(column.ColumnName) && value != DBNull.Value)
-                        value = unit.GetDoubleValue(Convert.ToString(value));
-                    target[column.ColumnName] = value;
-                }
-            }
-            conv.AcceptChanges();
+            WriteBackConverted(conv, raw, units, AnchorDefinitionDistanceColumns,
+                row => raw.Select("[ID] = " + Convert.ToInt32(row["ID", DataRowVersion.Original])).FirstOrDefault());
         }
 
         #endregion

@@ -253,16 +253,22 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
         public void ConvertSetBoltsTableRows(DataTable conv, DataTable raw, UnitsSet units)
         {
             Unit unit = units.GetUnit(Unit.eUnitType.kDistance);
+            WriteBackConverted(conv, raw, units, SetBoltsDistanceColumns, row => raw.Select(
+                Criteria("Standard", (string)row["Standard", DataRowVersion.Original], "Material", (string)row["Material", DataRowVersion.Original],
+                    "Diameter", ToDouble(row["Diameter", DataRowVersion.Original])) + " AND [Length] = " + Number(unit.GetDoubleValue(Convert.ToString(row["Length", DataRowVersion.Original])))).FirstOrDefault());
+        }
+
+        /// <summary>
+        /// Carries the added, changed and deleted rows of a table shown in display units over to its raw
+        /// table, distances back in internal units; findOriginal finds the raw row of a changed one.
+        /// </summary>
+        private static void WriteBackConverted(DataTable conv, DataTable raw, UnitsSet units, string[] distanceColumns, Func<DataRow, DataRow> findOriginal)
+        {
+            Unit unit = units.GetUnit(Unit.eUnitType.kDistance);
             foreach (DataRow row in conv.Rows)
             {
                 if (row.RowState == DataRowState.Unchanged) continue;
-                DataRow target = null;
-                if (row.RowState != DataRowState.Added)
-                {
-                    string filter = Criteria("Standard", (string)row["Standard", DataRowVersion.Original], "Material", (string)row["Material", DataRowVersion.Original],
-                        "Diameter", ToDouble(row["Diameter", DataRowVersion.Original])) + " AND [Length] = " + Number(unit.GetDoubleValue(Convert.ToString(row["Length", DataRowVersion.Original])));
-                    target = raw.Select(filter).FirstOrDefault();
-                }
+                DataRow target = row.RowState == DataRowState.Added ? null : findOriginal(row);
                 if (row.RowState == DataRowState.Deleted)
                 {
                     target?.Delete();
@@ -276,7 +282,7 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
                 foreach (DataColumn column in conv.Columns)
                 {
                     object value = row[column];
-                    if (SetBoltsDistanceColumns.Contains(column.ColumnName) && value != DBNull.Value)
+                    if (distanceColumns.Contains(column.ColumnName) && value != DBNull.Value)
                         value = unit.GetDoubleValue(Convert.ToString(value));
                     target[column.ColumnName] = value;
                 }
