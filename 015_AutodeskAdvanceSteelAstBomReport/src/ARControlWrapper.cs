@@ -115,14 +115,15 @@ namespace Autodesk.AdvanceSteel.AstBomReport
     {
       get
       {
-        // The control's parent must be a Section, or this throws. Page headers, page footers and
-        // group headers return false.
+        // The control's parent must be a Section, or this throws. The report and page sections
+        // take header tokens (page numbers among them); group sections and the detail, bound to
+        // records, return false.
         switch ((_ctrl.Parent as Section).Type)
         {
           case SectionType.ReportHeader:
           case SectionType.ReportFooter:
-          case SectionType.GroupFooter:
-          case SectionType.Detail:
+          case SectionType.PageHeader:
+          case SectionType.PageFooter:
             return true;
         }
         return false;

@@ -37,7 +37,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 			Text = template.TemplateRunName;
 			if (template.IsDstvTemplate)
 			{
-				pnlPage.Visible = false;
+				pnlPage.Visible = btnPrevious.Visible = lblPage.Visible = btnNext.Visible = false;
 				txtDstv.Visible = true;
 				txtDstv.Text = template.m_strDstvResult.Replace("\r\n", "\n").Replace("\n", Environment.NewLine);
 			}

@@ -13,13 +13,6 @@ using AstSTEELAUTOMATIONLib;
 
 namespace Autodesk.AdvanceSteel.DotNetRoots
 {
-    public static partial class Ole32
-    {
-        // Enable once Ole32.cs no longer declares these two as ole32 imports:
-        // public static IRunningObjectTable GetRunningObjectTable(int reserved) => new RunningObjectTable();
-        // public static IBindCtx CreateBindCtx(int reserved) => new BindCtx();
-    }
-
     /// <summary>The file-backed table: Register writes an entry, Revoke deletes it.</summary>
     public class RunningObjectTable : IRunningObjectTable
     {
