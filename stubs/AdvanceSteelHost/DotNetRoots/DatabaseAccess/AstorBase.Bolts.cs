@@ -484,7 +484,7 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
         {
             idColumn = "TypeName";
             nameColumn = "RunName";
-            return ReadTable("SetNutsBolts", "SELECT DISTINCT [TypeName], [TypeName] AS [RunName] FROM [SetNutsBolts] WHERE [Type] = " + type);
+            return ReadTable("SetNutsBolts", "SELECT DISTINCT [TypeName], [TypeName] AS [RunName] FROM [SetNutsBolts] WHERE [Type] = @p0", type);
         }
 
         public string getWashersOrNutName(int type)

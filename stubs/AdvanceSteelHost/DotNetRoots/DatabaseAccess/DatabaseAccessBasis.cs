@@ -87,13 +87,17 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
             return ReadTable(tableName, "SELECT * FROM [" + tableName + "]");
         }
 
-        /// <summary>Fills a table named tableName with the rows the query returns.</summary>
-        public DataTable ReadTable(string tableName, string sql)
+        /// <summary>Fills a table named tableName with the rows the query returns (values as @p0, @p1, ...).</summary>
+        public DataTable ReadTable(string tableName, string sql, params object[] values)
         {
             DataTable table = new DataTable(tableName);
             using (DbConnection connection = Open())
             {
-                DbDataAdapter adapter = DatabaseFactory.CreateDatabase().CreateDataAdapter(sql, connection);
+                IDatabase db = DatabaseFactory.CreateDatabase();
+                DbCommand command = db.CreateCommand(sql, connection);
+                AddParameters(command, values);
+                DbDataAdapter adapter = db.CreateDataAdapter();
+                adapter.SelectCommand = command;
                 adapter.Fill(table);
             }
             return table;
@@ -102,17 +106,7 @@ namespace Autodesk.AdvanceSteel.DotNetRoots.DatabaseAccess
         /// <summary>Reads the rows of a table where column = value (value passed as a parameter).</summary>
         protected DataTable ReadWhere(string tableName, string column, object value)
         {
-            DataTable table = new DataTable(tableName);
-            using (DbConnection connection = Open())
-            {
-                IDatabase db = DatabaseFactory.CreateDatabase();
-                DbCommand command = db.CreateCommand("SELECT * FROM [" + tableName + "] WHERE [" + column + "] = @p0", connection);
-                AddParameters(command, value);
-                DbDataAdapter adapter = db.CreateDataAdapter();
-                adapter.SelectCommand = command;
-                adapter.Fill(table);
-            }
-            return table;
+            return ReadTable(tableName, "SELECT * FROM [" + tableName + "] WHERE [" + column + "] = @p0", value);
         }
 
         /// <summary>Writes the added, changed and deleted rows of a table read with ReadTable(name).</summary>
