@@ -237,11 +237,11 @@ namespace MdbConverter
                 {
                     if (isSetDefault)
                     {
-                        // Numeric defaults are written unquoted using the value's ToString output,
-                        // so the current culture's decimal separator ends up in the SQL.
+                        // Numeric defaults are written unquoted, with the invariant culture's
+                        // decimal point whatever the current culture.
                         if (numFlag)
                         {
-                            strDf.AppendFormat("\nALTER TABLE [{0}] ADD CONSTRAINT [DF_{0}_{1}]  DEFAULT ({2}) FOR [{1}];", tableName, columnName, table.Columns[i].DefaultValue);
+                            strDf.AppendFormat("\nALTER TABLE [{0}] ADD CONSTRAINT [DF_{0}_{1}]  DEFAULT ({2}) FOR [{1}];", tableName, columnName, Convert.ToString(table.Columns[i].DefaultValue, System.Globalization.CultureInfo.InvariantCulture));
                         }
                         else
                         {

@@ -61,10 +61,17 @@ namespace Autodesk.AdvanceSteel.AstBomReport
             m_dfGroupExactWeight = m_dfExactWeight * m_nGroupQuantity;
         }
 
-        /// <summary>Adds an equal item: its quantity and its ids.</summary>
+        /// <summary>Adds an equal item: its quantity, its weight and its ids.</summary>
         public virtual void cumulate(BomLogicItem other)
         {
-            m_nQuantity += other.m_nQuantity;
+            // a summary line joins parts of other weights: its unit weights become their mean, so that its totals are their sums
+            long quantity = m_nQuantity + other.m_nQuantity;
+            if (quantity != 0 && (other.m_dfWeight != m_dfWeight || other.m_dfExactWeight != m_dfExactWeight))
+            {
+                m_dfWeight = (m_dfWeight * m_nQuantity + other.m_dfWeight * other.m_nQuantity) / quantity;
+                m_dfExactWeight = (m_dfExactWeight * m_nQuantity + other.m_dfExactWeight * other.m_nQuantity) / quantity;
+            }
+            m_nQuantity = quantity;
             if (!string.IsNullOrEmpty(other.m_myItem.UpdReqUsedIds))
                 m_myItem.UpdReqUsedIds += "," + other.m_myItem.UpdReqUsedIds;
         }

@@ -250,6 +250,9 @@ namespace Autodesk.AdvanceSteel.AstBomReport
                     ag.AddGroup(mg);
                     var group = new BomLogicGroup(LogicGroupType.kCategAll, mp.Num) { XmlName = "group" };
                     group.Values.Add(new KeyValuePair<string, string>("MGroup", mp.Num));
+                    // the items read their main part's and assembly's fields one level up ("../MName", "../MQuantity")
+                    group.Values.AddRange(mg.Values);
+                    group.Values.AddRange(ag.Values);
                     foreach (BomLogicItem li in MakeLines(mp.Parts, mp.Quantity, mp.CopyParts)) group.AddItem(li);
                     mg.AddGroup(group);
                 }
