@@ -19,25 +19,11 @@ namespace AdvanceSteelAddOns.Tests.AddIns
             Directory.CreateDirectory(dir);
             string input = Path.Combine(dir, "document.xml");
             File.WriteAllText(input, "<Document name='Hall.dwg'><Registry>" + registry + "</Registry></Document>");
-            string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
-            var start = new ProcessStartInfo("mono", $"\"{bin}/HostRunner.exe\" run \"{bin}/ASMetalPlugin.dll\" \"{input}\" StartASMetal")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-            };
-            start.EnvironmentVariables["HOME"] = Path.Combine(dir, "home");
-            start.EnvironmentVariables["MONO_REGISTRY_PATH"] = Path.Combine(dir, "machine");
-            start.EnvironmentVariables["MONO_IOMAP"] = "all";
-            using (Process process = Process.Start(start))
-            {
-                string output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(60000));
-                Directory.Delete(dir, true);
-                // A failure inside the add-in is its own business: the host sees a command that ran.
-                Assert.Equal(0, process.ExitCode);
-                Assert.Contains("command StartASMetal: ASMetalPlugin.CommandsClass.StartASMetal", output);
-                return output;
-            }
+            // A failure inside the add-in is its own business: the host sees a command that ran (exit code 0).
+            string output = AsMetalPluginTests.RunRunner(dir, input);
+            Directory.Delete(dir, true);
+            Assert.Contains("command StartASMetal: ASMetalPlugin.CommandsClass.StartASMetal", output);
+            return output;
         }
 
         [Fact]

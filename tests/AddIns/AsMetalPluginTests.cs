@@ -22,6 +22,12 @@ namespace AdvanceSteelAddOns.Tests.AddIns
                 + $"<Value key='HKEY_CURRENT_USER\\{Product}' name='LastUsedProdLang' value='419' />"
                 + $"<Value key='HKEY_LOCAL_MACHINE\\{Product}:419\\ProductSpecific\\Content' name='Current' value='{content}' />"
                 + "</Registry></Document>");
+            return RunRunner(dir, input);
+        }
+
+        /// <summary>Runs StartASMetal through the host runner with the run's own registry folders.</summary>
+        internal static string RunRunner(string dir, string input)
+        {
             string bin = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "bin"));
             var start = new ProcessStartInfo("mono", $"\"{bin}/HostRunner.exe\" run \"{bin}/ASMetalPlugin.dll\" \"{input}\" StartASMetal")
             {
@@ -34,7 +40,7 @@ namespace AdvanceSteelAddOns.Tests.AddIns
             using (Process process = Process.Start(start))
             {
                 string output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
+                Assert.True(process.WaitForExit(60000));
                 Assert.Equal(0, process.ExitCode);
                 return output;
             }

@@ -11,6 +11,7 @@ using Microsoft.Win32;
 using MigrationCore;
 using MigrationCore.Properties;
 using Xunit;
+using static AdvanceSteelAddOns.Tests.Migration.MigrationTests;
 
 namespace AdvanceSteelAddOns.Tests.Migration
 {
@@ -62,30 +63,6 @@ namespace AdvanceSteelAddOns.Tests.Migration
             Directory.CreateDirectory(Path.Combine(release, "Configuration"));
             File.WriteAllText(Path.Combine(release, "Configuration", "DatabaseConfiguration.xml"), "<AdvanceSteel>" + string.Concat(sources.Select(s =>
                 $"<DataSource Name=\"{s[0]}\" Value=\"AutoDetectProvider=True;DataSource={s[1]}\"/>")) + "</AdvanceSteel>");
-        }
-
-        private static string Db(string release, string name) => Path.Combine(release, "Database", name + ".mdf");
-
-        private static void Table(string file, string create, params object[][] rows)
-        {
-            IDatabase db = DatabaseFactory.CreateDatabase();
-            using (DbConnection c = db.CreateConnection(new DbFile(file)))
-            {
-                c.Open();
-                db.CreateCommand(create, c).ExecuteNonQuery();
-                foreach (object[] row in rows)
-                {
-                    DbCommand insert = db.CreateCommand("INSERT INTO [" + create.Split('[', ']')[1] + "] VALUES (" + string.Join(",", row.Select((v, i) => "@p" + i)) + ")", c);
-                    for (int i = 0; i < row.Length; i++)
-                    {
-                        DbParameter p = insert.CreateParameter();
-                        p.ParameterName = "@p" + i;
-                        p.Value = row[i];
-                        insert.Parameters.Add(p);
-                    }
-                    insert.ExecuteNonQuery();
-                }
-            }
         }
 
         /// <summary>Rows of a current table as sorted "a|b" texts.</summary>

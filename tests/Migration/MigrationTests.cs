@@ -60,10 +60,10 @@ namespace AdvanceSteelAddOns.Tests.Migration
             Directory.Delete(_root, true);
         }
 
-        private static string Db(string release, string name) => Path.Combine(release, "Database", name + ".mdf");
+        internal static string Db(string release, string name) => Path.Combine(release, "Database", name + ".mdf");
 
         /// <summary>Creates a table in a database file and adds the rows.</summary>
-        private static void Table(string file, string create, params object[][] rows)
+        internal static void Table(string file, string create, params object[][] rows)
         {
             IDatabase db = DatabaseFactory.CreateDatabase();
             using (DbConnection c = db.CreateConnection(new DbFile(file)))

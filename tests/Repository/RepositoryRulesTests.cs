@@ -11,6 +11,7 @@ using ASRepository.Migration;
 using ASRepository.Patch;
 using Autodesk.AdvanceSteel.ASSettings;
 using Xunit;
+using static AdvanceSteelAddOns.Tests.Repository.RepositoryTests;
 
 namespace AdvanceSteelAddOns.Tests.Repository
 {
@@ -52,15 +53,6 @@ namespace AdvanceSteelAddOns.Tests.Repository
                     db.CreateCommand(s, c).ExecuteNonQuery();
             }
             return path;
-        }
-
-        private static DataTable Read(eDatabase database, string table)
-        {
-            IDatabase db = DatabaseFactory.CreateDatabase();
-            DataTable dt = new DataTable(table);
-            using (DbConnection c = db.CreateConnection(database))
-                db.CreateDataAdapter("SELECT * FROM [" + table + "] ORDER BY 1", c).Fill(dt);
-            return dt;
         }
 
         [Fact]

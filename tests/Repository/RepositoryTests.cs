@@ -73,7 +73,7 @@ namespace AdvanceSteelAddOns.Tests.Repository
             return path;
         }
 
-        private static DataTable Read(eDatabase database, string table)
+        internal static DataTable Read(eDatabase database, string table)
         {
             IDatabase db = DatabaseFactory.CreateDatabase();
             DataTable dt = new DataTable(table);
