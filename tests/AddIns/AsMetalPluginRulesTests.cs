@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.AddIns
+namespace SteelAddOns.Tests.AddIns
 {
     /// <summary>018's registry lookups when values are missing or the user's differ from the machine's.</summary>
     public class AsMetalPluginRulesTests

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.AddIns
+namespace SteelAddOns.Tests.AddIns
 {
     /// <summary>
     /// 018 loaded and its command run by the host runner in a child process whose Mono registry (HOME,

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.AddIns
+namespace SteelAddOns.Tests.AddIns
 {
     /// <summary>008's file naming and the drawing lines of the revision list in their less common cases.</summary>
     [Collection("HostedDocument")]

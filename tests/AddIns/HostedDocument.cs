@@ -3,7 +3,7 @@ using System.IO;
 using HostStandIn;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.AddIns
+namespace SteelAddOns.Tests.AddIns
 {
     /// <summary>The host stand-in serves one document a process, so the tests that load one run one at a time.</summary>
     [CollectionDefinition("HostedDocument", DisableParallelization = true)]

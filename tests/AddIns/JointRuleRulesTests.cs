@@ -6,7 +6,7 @@ using Autodesk.AdvanceSteel.Modelling;
 using HostStandIn;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.AddIns
+namespace SteelAddOns.Tests.AddIns
 {
     /// <summary>004's base plate rule through 001's bridge when the filter, the joint or the input is not what it expects.</summary>
     [Collection("HostedDocument")]

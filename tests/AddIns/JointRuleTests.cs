@@ -8,7 +8,7 @@ using Autodesk.AdvanceSteel.Modelling;
 using HostStandIn;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.AddIns
+namespace SteelAddOns.Tests.AddIns
 {
     /// <summary>The joint rules (004) driven as the joint framework does, through the rule bridge (001).</summary>
     [Collection("HostedDocument")]

@@ -11,7 +11,7 @@ using Autodesk.AdvanceSteel.DotNetRoots.Units;
 using BomSample;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Bom
+namespace SteelAddOns.Tests.Bom
 {
     /// <summary>
     /// The rules of the BOM engine (grouping and counting, sorting, summary names, units, formulas,

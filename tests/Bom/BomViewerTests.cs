@@ -9,7 +9,7 @@ using Autodesk.AdvanceSteel.AstBomReport;
 using BomSample;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Bom
+namespace SteelAddOns.Tests.Bom
 {
     /// <summary>
     /// The BOM program's jobs, started through BomViewer's Main as the host starts it, on the sample

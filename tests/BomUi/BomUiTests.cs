@@ -11,7 +11,7 @@ using BomSample;
 using DataDynamics.ActiveReports.Document;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.BomUi
+namespace SteelAddOns.Tests.BomUi
 {
     /// <summary>
     /// The BOM program's windows, started through BomViewer's Main as the host starts it, on the

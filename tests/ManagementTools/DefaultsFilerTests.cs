@@ -8,7 +8,7 @@ using System.Text;
 using ManagementTools.Defaults;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.ManagementTools
+namespace SteelAddOns.Tests.ManagementTools
 {
     /// <summary>
     /// Export and import of a defaults profile through DefaultsFiler (the Defaults editor's file

@@ -11,7 +11,7 @@ using ManagementTools.Classes;
 using ManagementTools.Defaults;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.ManagementTools
+namespace SteelAddOns.Tests.ManagementTools
 {
     /// <summary>
     /// Rules of the Management Tools outside WPF: which units file MTUnits reads (run in an

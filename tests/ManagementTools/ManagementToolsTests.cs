@@ -7,7 +7,7 @@ using Autodesk.AdvanceSteel.DotNetRoots.Units;
 using ManagementTools;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.ManagementTools
+namespace SteelAddOns.Tests.ManagementTools
 {
     /// <summary>
     /// What the Management Tools compute outside WPF: the prompts OleDbReader reads from the

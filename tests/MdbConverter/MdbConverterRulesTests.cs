@@ -7,7 +7,7 @@ using System.Threading;
 using MdbConverter;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.MdbConverter
+namespace SteelAddOns.Tests.MdbConverter
 {
     public class MdbConverterRulesTests
     {

@@ -2,7 +2,7 @@ using System.Data;
 using MdbConverter;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.MdbConverter
+namespace SteelAddOns.Tests.MdbConverter
 {
     /// <summary>
     /// The conversion needs SQL Server LocalDB; only the table DDL is made without a server.

@@ -11,9 +11,9 @@ using Microsoft.Win32;
 using MigrationCore;
 using MigrationCore.Properties;
 using Xunit;
-using static AdvanceSteelAddOns.Tests.Migration.MigrationTests;
+using static SteelAddOns.Tests.Migration.MigrationTests;
 
-namespace AdvanceSteelAddOns.Tests.Migration
+namespace SteelAddOns.Tests.Migration
 {
     /// <summary>
     /// The rules 012's merges and release discovery rest on: primary keys aligned between an older

@@ -12,7 +12,7 @@ using MigrationCore;
 using MigrationCore.Properties;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Migration
+namespace SteelAddOns.Tests.Migration
 {
     /// <summary>
     /// 012's categories through BLManager, as the wizard's OK runs them, from an older release

@@ -11,9 +11,9 @@ using ASRepository.Migration;
 using ASRepository.Patch;
 using Autodesk.AdvanceSteel.ASSettings;
 using Xunit;
-using static AdvanceSteelAddOns.Tests.Repository.RepositoryTests;
+using static SteelAddOns.Tests.Repository.RepositoryTests;
 
-namespace AdvanceSteelAddOns.Tests.Repository
+namespace SteelAddOns.Tests.Repository
 {
     [Collection("ASSettings")]
     public class RepositoryRulesTests : IDisposable

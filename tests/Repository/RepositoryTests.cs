@@ -11,7 +11,7 @@ using ASRepository.Patch;
 using Autodesk.AdvanceSteel.ASSettings;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Repository
+namespace SteelAddOns.Tests.Repository
 {
     /// <summary>
     /// ASRepository through DatabaseFactory.CreateDatabase() and the SQLite engine stand-in, on

@@ -5,7 +5,7 @@ using Autodesk.AdvanceSteel.ASSettings;
 using Microsoft.Win32;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Settings
+namespace SteelAddOns.Tests.Settings
 {
     // Machine values of this process (memory only), then user/third-party/content rules in probe processes.
     [Collection("ASSettings")]

@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Settings
+namespace SteelAddOns.Tests.Settings
 {
     /// <summary>
     /// Each test gives ASSettings its own folder: a copy of the assembly with its ASSettings_Advance.xml,

@@ -3,7 +3,7 @@ using System.IO;
 using Autodesk.AdvanceSteel;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Support
+namespace SteelAddOns.Tests.Support
 {
     /// <summary>
     /// The search paths are one static list that every assembly resolution of the process reads:

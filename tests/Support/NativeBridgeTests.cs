@@ -9,7 +9,7 @@ using dsc::Autodesk.AdvanceSteel.DscExchange;
 using Autodesk.AdvanceSteel.InteropServices;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Support
+namespace SteelAddOns.Tests.Support
 {
     public class NativeBridgeTests
     {

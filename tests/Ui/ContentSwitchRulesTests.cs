@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Ui
+namespace SteelAddOns.Tests.Ui
 {
     /// <summary>
     /// 006's fallbacks when a value is missing or of another type, run through the host runner's

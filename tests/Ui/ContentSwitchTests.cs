@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Ui
+namespace SteelAddOns.Tests.Ui
 {
     /// <summary>
     /// 006's content list and registry writes, run through the host runner's "com contentswitch" in a

@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using Advance.AdvPalette;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Ui
+namespace SteelAddOns.Tests.Ui
 {
     /// <summary>
     /// 017's palette file: the shipped sample read, an edited copy saved and read back (as the

@@ -6,7 +6,7 @@ using System.IO;
 using Advance.AdvPalette;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Ui
+namespace SteelAddOns.Tests.Ui
 {
     /// <summary>
     /// Rules under 002's results grid and 017's palette file: the results sort, and a palette file

@@ -4,7 +4,7 @@ using Advance.AdvSettings;
 using Advance.AdvTranslations;
 using Xunit;
 
-namespace AdvanceSteelAddOns.Tests.Ui
+namespace SteelAddOns.Tests.Ui
 {
     /// <summary>
     /// 007's theme file and prompts file as shipped (bin/UX/), read and written the way the data panel,
