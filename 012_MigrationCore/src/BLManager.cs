@@ -659,7 +659,7 @@ namespace MigrationCore
             DataTable JointsGUI = DatabaseHandler.LoadTable(sourceConnection, "JointsGUIAllowedSections");
             if (JointsGUI == null)
             {
-                logs.Add(new LogItem() { MessageType = LogItemType.Message, Message = Resource.dbErrorTableNotFound1, Success = false, ShouldLog = true });
+                logs.Add(new LogItem() { MessageType = LogItemType.Message, Message = string.Format(Resource.dbErrorTableNotFound1, "JointsGUIAllowedSections"), Success = false, ShouldLog = true });
                 return logs;
             }
 

@@ -25,7 +25,7 @@ namespace SteelAddOns.Tests.Migration
     public class MigrationRulesTests : IDisposable
     {
         private const string Key2023 = @"Software\Autodesk\AutoCAD\R24.2\ACAD-6126", Key2025 = @"Software\Autodesk\AutoCAD\R25.0\ACAD-8126";
-        private static readonly string[] Databases = { "AstorBase", "AstorSettings", "AstorDetailsBase" };
+        private static readonly string[] Databases = { "AstorBase", "AstorSettings", "AstorDetailsBase", "AstorRules" };
         private readonly string _root = Path.Combine(Path.GetTempPath(), "migr_" + Guid.NewGuid().ToString("N"));
         private readonly string _cur, _old, _oldDataPath;
         private readonly Versions _v2025;
@@ -138,6 +138,15 @@ namespace SteelAddOns.Tests.Migration
             Assert.Equal(new[] { "1|Beam", "2|Plate", "3|O'Neil", "6|Column" }, Rows("AstorDetailsBase", "DetObjQualifier"));
             Assert.Equal(new[] { "W1|Fillet", "W2|V" }, Rows("AstorBase", "WeldType"));
             Assert.Contains(logs, l => l.Success && l.Message == string.Format(Resource.DBCoreSuccess1, "DetObjQualifier"));
+        }
+
+        [Fact]
+        public void JointsGUI_WithoutTheOlderTable_StopsAndNamesIt()
+        {
+            List<LogItem> logs = Run(BLManager.MigrateJointsGUI);
+
+            LogItem error = Assert.Single(logs, l => !l.Success);
+            Assert.Equal(string.Format(Resource.dbErrorTableNotFound1, "JointsGUIAllowedSections"), error.Message);
         }
 
         [Fact]
