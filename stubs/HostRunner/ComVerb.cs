@@ -3,7 +3,6 @@
 // windows need WPF (Windows); under Mono the verb says so, and for the content switch it lists the
 // contents and writes a choice the way the dialog's OK does.
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Windows;
@@ -75,7 +74,7 @@ namespace HostRunner
         public static int ContentSwitch() => OnWpfThread(() =>
         {
             IContentSwitchLoader loader = new ContentSwitchLoader();
-            loader.InitWindow(Process.GetCurrentProcess().MainWindowHandle);
+            loader.InitWindow(HostWindow());
             loader.Show();
         });
 
@@ -85,7 +84,7 @@ namespace HostRunner
             ((IAdvUXVersion)manager).IsVersionCompatible(2, out int compatible);
             Console.WriteLine("version 2 compatible: " + compatible);
             manager.SetDataPanelManagerProxy(new DataPanelHost(manager));
-            manager.Initialize(Process.GetCurrentProcess().MainWindowHandle, themeDir, @"HKEY_CURRENT_USER\Settings\DataPanel", themeDir, "");
+            manager.Initialize(HostWindow(), themeDir, @"HKEY_CURRENT_USER\Settings\DataPanel", themeDir, "");
             manager.AddPanel("Results", "", "", out int panel);
             manager.AddCommand(panel, "Select", "", eCommandsTriggerType.kUserCommand, out _);
             manager.AddCommand(panel, "Zoom", "", eCommandsTriggerType.kGridDoubleClick, out _);
@@ -99,8 +98,14 @@ namespace HostRunner
         {
             var palette = new Advance.AdvPalette.AdvPalette();
             palette.SetPaletteProxy(new PaletteHost());
-            palette.Initialize(Process.GetCurrentProcess().MainWindowHandle, dataDir, userDir, dataDir, name, @"HKEY_CURRENT_USER\Settings\Palettes\" + name);
+            palette.Initialize(HostWindow(), dataDir, userDir, dataDir, name, @"HKEY_CURRENT_USER\Settings\Palettes\" + name);
         });
+
+        /// <summary>
+        /// The host's main window, created hidden and enabled: the windows are owned by it, and the
+        /// panels send commands back only while it is enabled.
+        /// </summary>
+        private static IntPtr HostWindow() => new WindowInteropHelper(new Window()).EnsureHandle();
 
         /// <summary>
         /// Runs the calls on an STA thread with a message loop, as the host's UI thread, until the

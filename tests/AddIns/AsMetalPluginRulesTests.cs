@@ -35,7 +35,7 @@ namespace SteelAddOns.Tests.AddIns
             // The user's content, in any case, is used over the machine's; its name keeps its case in the path.
             string output = Run(machine + Value("HKEY_CURRENT_USER", Product + @":419\ProductSpecific\Content", "Current", "Rus")
                 + Value("HKEY_LOCAL_MACHINE", Product + @":419\ProductSpecific\Content", "Current", "ENU"));
-            Assert.Contains("host: partial menu loaded: /data/Rus/Steel\\Support\\Toolbars\\asmet.cui", output);
+            Assert.Contains("host: partial menu not loaded, no such file: /data/Rus/Steel\\Support\\Toolbars\\asmet.cui", output);
 
             output = Run(machine + Value("HKEY_CURRENT_USER", Product + @":419\ProductSpecific\Content", "Current", "ENU")
                 + Value("HKEY_LOCAL_MACHINE", Product + @":419\ProductSpecific\Content", "Current", "RUS"));
@@ -44,7 +44,7 @@ namespace SteelAddOns.Tests.AddIns
             // A blank user value falls back to the machine's.
             output = Run(machine + Value("HKEY_CURRENT_USER", Product + @":419\ProductSpecific\Content", "Current", " ")
                 + Value("HKEY_LOCAL_MACHINE", Product + @":419\ProductSpecific\Content", "Current", "RUS"));
-            Assert.Contains("partial menu loaded: /data/RUS/", output);
+            Assert.Contains("partial menu not loaded, no such file: /data/RUS/", output);
 
             // No language, hence no content, and no BinPath: nothing loaded or started, no failure.
             output = Run(Value("HKEY_LOCAL_MACHINE", Product, "DataPath", "/data/"));

@@ -55,6 +55,10 @@ namespace SteelAddOns.Tests.AddIns
             File.WriteAllText(program, "#!/bin/sh\necho \"started $0\"\n");
             Process.Start("chmod", "+x \"" + program + "\"").WaitForExit();
 
+            string menu = Path.Combine(dir, "data", "rus", "Steel", "Support", "Toolbars", "asmet.cui");
+            Directory.CreateDirectory(Path.GetDirectoryName(menu));
+            File.WriteAllText(menu, "<CustSection />");
+
             // The machine's content choice counts when the user has none; the content name is
             // appended to DataPath.
             string output = Run(dir, "rus");

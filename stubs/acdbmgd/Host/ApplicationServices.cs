@@ -19,10 +19,16 @@ namespace Autodesk.AutoCAD.ApplicationServices
             return null;
         }
 
-        /// <summary>The host loads the menu file into its menu bar; here the request is recorded.</summary>
+        /// <summary>
+        /// The host loads the menu file into its menu bar, and only a file that exists; here the
+        /// request is recorded with its outcome.
+        /// </summary>
         public static void LoadPartialMenu(string fileName)
         {
-            HostLog.Record("partial menu loaded: " + fileName);
+            if (File.Exists(fileName.Replace('\\', Path.DirectorySeparatorChar)))
+                HostLog.Record("partial menu loaded: " + fileName);
+            else
+                HostLog.Record("partial menu not loaded, no such file: " + fileName);
         }
     }
 
