@@ -180,6 +180,8 @@ namespace ManagementTools
                         {
                             // Migrationg succeed, adding it to the converted list.
                             dbListConverted.Add(dbName);
+                            // The converted file stays beside its source: it is not a working copy.
+                            DatabaseMigration._dbUpgradedList.Remove(dbList[i]);
                         }
                     }
                 }

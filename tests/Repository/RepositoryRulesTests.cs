@@ -1,15 +1,19 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Serialization;
 using ASDataObjects.AstCrtlDb;
 using ASDataObjects.AstorProject;
 using ASRepository;
 using ASRepository.Migration;
 using ASRepository.Patch;
 using Autodesk.AdvanceSteel.ASSettings;
+using ManagementTools;
 using Xunit;
 using static SteelAddOns.Tests.Repository.RepositoryTests;
 
@@ -165,6 +169,14 @@ namespace SteelAddOns.Tests.Repository
             DatabaseMigration.CleanupSQLUpgradedDatabases();
             Assert.False(File.Exists(copy) || File.Exists(migrated) || File.Exists(log));
             Assert.True(File.Exists(engineFile) && File.Exists(old));
+            // the folder the working copy was made in goes with it
+            Assert.False(Directory.Exists(Path.GetDirectoryName(copy)));
+
+            // a missing source is logged and gives nothing, no file either
+            string missing = Path.Combine(_dir, "Missing.mdb");
+            Assert.Equal(string.Empty, DatabaseMigration.MigrateMdb(missing, false));
+            Assert.False(File.Exists(missing) || File.Exists(Path.ChangeExtension(missing, "mdf")));
+            Assert.Contains("MigrateMdb " + missing, File.ReadAllText(Path.Combine(_dir, "DatabaseMigration.log")));
 
             File.WriteAllText(Path.Combine(_dir, "access.mdb"), "Standard Jet DB, not this engine");
             Assert.Equal(string.Empty, DatabaseMigration.MigrateMdb(Path.Combine(_dir, "access.mdb"), false));
@@ -176,6 +188,50 @@ namespace SteelAddOns.Tests.Repository
             File.WriteAllText(old, "changed");
             DatabaseMigration.CreateDBBackupForOldSQLVersions(old);
             Assert.NotEqual("changed", File.ReadAllText(old + ".bak"));
+        }
+
+        [Fact]
+        public void ConvertedFilesStayBesideTheirSource_ImportsConvertWithoutOverwriting()
+        {
+            string old = MakeFile("old.mdb", "CREATE TABLE [T] ([K] INT)");
+            string mine = MakeFile("mine.mdb", "CREATE TABLE [T] ([K] INT)");
+            string mineMdf = MakeFile("mine.mdf", "CREATE TABLE [Mine] ([K] INT)");
+            DatabaseMigration._dbUpgradedList.Clear();
+
+            // the Convert tile on old.mdb, as its progress window runs it
+            var convert = (ConvertDatabasesToMDF)FormatterServices.GetUninitializedObject(typeof(ConvertDatabasesToMDF));
+            foreach (string list in new[] { "dbListConverted", "dbListSkipped", "dbListFailed" })
+                typeof(ConvertDatabasesToMDF).GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(convert, new ArrayList());
+            typeof(ConvertDatabasesToMDF).GetField("dbList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(convert, new[] { old });
+            typeof(ConvertDatabasesToMDF).GetMethod("convertDB", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(convert, new object[] { new NoProgress() });
+
+            // then an import of mine.mdb, which has a mine.mdf beside it: converted into a working copy
+            string working = DatabaseMigration.MigrateMdb(mine, false);
+            Assert.NotEqual(mineMdf, working);
+            string copy = DatabaseMigration.CreateFileCopy(working);
+            DatabaseMigration.CleanupSQLUpgradedDatabases();
+
+            Assert.True(File.Exists(Path.ChangeExtension(old, "mdf")));
+            Assert.Contains("Mine", Tables(mineMdf));
+            Assert.False(File.Exists(working) || Directory.Exists(Path.GetDirectoryName(working)) || Directory.Exists(Path.GetDirectoryName(copy)));
+        }
+
+        private static string[] Tables(string file)
+        {
+            using (DbConnection c = DatabaseFactory.CreateDatabase().CreateConnection(new DbFile(file)))
+            {
+                c.Open();
+                return c.GetSchema("Tables").Rows.Cast<DataRow>().Select(r => (string)r["TABLE_NAME"]).ToArray();
+            }
+        }
+
+        private sealed class NoProgress : IProgressContext
+        {
+            public void SetSteps(double step) { }
+            public void Step() { }
+            public void Step(string status) { }
+            public void SetStatus(string status) { }
+            public void Finish() { }
         }
     }
 }

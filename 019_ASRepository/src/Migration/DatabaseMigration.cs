@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data.Common;
 using System.IO;
+using System.Linq;
 
 namespace ASRepository.Migration
 {
@@ -17,9 +18,15 @@ namespace ASRepository.Migration
         public static List<string> _dbUpgradedList = new List<string>();
 
         /// <summary>
+        /// Folders made by CreateFileCopy; the cleanup removes those that are empty.
+        /// </summary>
+        private static readonly HashSet<string> _copyFolders = new HashSet<string>();
+
+        /// <summary>
         /// Writes the database beside the source with the engine's extension (a copy under the temp
-        /// folder when the source has that extension already) and opens it once through the engine.
-        /// Returns the new path, or an empty string when the engine can't read the source.
+        /// folder when the source has that extension already, or when a file of that name exists:
+        /// none is overwritten) and opens it once through the engine. Returns the new path, or an
+        /// empty string when the source is missing or the engine can't read it.
         /// translateDatabase is not used.
         /// </summary>
         public static string MigrateMdb(string dbPath, bool translateDatabase)
@@ -28,6 +35,9 @@ namespace ASRepository.Migration
             string newPath = Path.ChangeExtension(dbPath, db.GetDatabaseFileExtension());
             try
             {
+                // the engine would make an empty database of a missing file
+                if (!File.Exists(dbPath))
+                    throw new FileNotFoundException("No database file", dbPath);
                 if (string.Equals(Path.GetFullPath(newPath), Path.GetFullPath(dbPath), StringComparison.OrdinalIgnoreCase))
                     return CreateFileCopy(dbPath);
 
@@ -38,6 +48,8 @@ namespace ASRepository.Migration
                     source.GetSchema("Tables");
                 }
                 db.DetachDatabase(new DbFile(dbPath), true);
+                if (File.Exists(newPath))
+                    newPath = Path.ChangeExtension(CreateFileCopy(dbPath), db.GetDatabaseFileExtension());
                 File.Copy(dbPath, newPath, true);
                 _dbUpgradedList.Add(newPath);
                 return newPath;
@@ -57,13 +69,15 @@ namespace ASRepository.Migration
             // The copy keeps the file's name, in a folder of its own under the temp folder.
             string copyPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), Path.GetFileName(dbPath));
             Directory.CreateDirectory(Path.GetDirectoryName(copyPath));
+            _copyFolders.Add(Path.GetDirectoryName(copyPath));
             File.Copy(dbPath, copyPath);
             _dbUpgradedList.Add(copyPath);
             return copyPath;
         }
 
         /// <summary>
-        /// Detaches and deletes the files made since the last cleanup, with their log files.
+        /// Detaches and deletes the files made since the last cleanup, with their log files, and the
+        /// folders of the copies once they are empty.
         /// </summary>
         public static void CleanupSQLUpgradedDatabases()
         {
@@ -83,6 +97,11 @@ namespace ASRepository.Migration
                 }
             }
             _dbUpgradedList.Clear();
+            foreach (string folder in _copyFolders)
+            {
+                if (Directory.Exists(folder) && !Directory.EnumerateFileSystemEntries(folder).Any())
+                    Directory.Delete(folder);
+            }
         }
 
         /// <summary>
