@@ -24,6 +24,10 @@ namespace Autodesk.AdvanceSteel.AstBomReport
                     return 0;
                 }
             }
+            // The constructor read the sortings before the designer's sorting dialog edited them.
+            BomItem.SPSorting = new BomSorting(m_Template.ReportTypeNode, false);
+            BomItem.DSorting = new BomSorting(m_Template.ReportTypeNode, true);
+            BomMainPart.MPSorting = new BomSorting(m_Template.ReportTypeNode, true);
             m_Template.ShowBom(eModelExtractOptions.kUseFromDb, (eOperation)lOper);
             SavedFilePath = m_Template.SavedFilePath;
             return 1;

@@ -5,7 +5,8 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 {
     /// <summary>
     /// The sort keys of a template: ReportType/Sorting (parts) or ReportType/MPSorting (main parts),
-    /// each Sort element with key (data field), dir (0 up, 1 down) and an optional type (eSortType).
+    /// each Sort element with key (data field), dir (Up or Down as frmSorting writes it; read as it
+    /// does: Up in any letter case or no dir is up, else down) and an optional type (eSortType).
     /// Without a template the parts sort by number.
     /// </summary>
     public class BomSorting
@@ -22,7 +23,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
                 {
                     Keys.Add(sort.GetAttribute("key"));
                     string dir = sort.GetAttribute("dir");
-                    SortDirection.Add(dir == "1" || dir.ToLowerInvariant() == "down" ? eSortingDirection.kDown : eSortingDirection.kUp);
+                    SortDirection.Add(!sort.HasAttribute("dir") || dir.ToUpperInvariant() == "UP" ? eSortingDirection.kUp : eSortingDirection.kDown);
                     SortType.Add(int.TryParse(sort.GetAttribute("type"), out int t) ? (eSortType)t : eSortType.kAlphaNumeric);
                 }
             if (Keys.Count == 0)

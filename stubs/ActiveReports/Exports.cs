@@ -1,6 +1,6 @@
 // Stand-in for the report engine DataDynamics.ActiveReports: the exports. Each writes the rows of the
 // laid out document (one row per section instance, cells left to right): text (tab-separated), HTML
-// (one table per page) and Excel (SpreadsheetML workbook).
+// (one table per page) and Excel (SpreadsheetML workbook), these two with each cell in its column.
 using System.IO;
 using System.Net;
 using System.Text;
@@ -32,7 +32,7 @@ namespace DataDynamics.ActiveReports.Export.Html
                 sb.Append("<table border=\"1\">\n");
                 var single = new DataDynamics.ActiveReports.Document.Document();
                 single.Pages.Add(document.Pages[p]);
-                foreach (var row in single.Rows())
+                foreach (var row in single.Rows(true))
                 {
                     sb.Append("<tr>");
                     foreach (string cell in row) sb.Append("<td>").Append(WebUtility.HtmlEncode(cell)).Append("</td>");
@@ -53,7 +53,7 @@ namespace DataDynamics.ActiveReports.Export.Xls
         public void Export(DataDynamics.ActiveReports.Document.Document document, string filePath)
         {
             var sb = new StringBuilder("<?xml version=\"1.0\"?>\n<Workbook xmlns=\"urn:schemas-microsoft-com:office:spreadsheet\" xmlns:ss=\"urn:schemas-microsoft-com:office:spreadsheet\">\n<Worksheet ss:Name=\"Report\"><Table>\n");
-            foreach (var row in document.Rows())
+            foreach (var row in document.Rows(true))
             {
                 sb.Append("<Row>");
                 foreach (string cell in row)

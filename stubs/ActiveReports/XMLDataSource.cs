@@ -1,6 +1,6 @@
 // Stand-in for the report engine DataDynamics.ActiveReports: the XML data source. Records are the nodes
 // that RecordsetPattern selects in the file FileURL; fields are XPath expressions relative to the
-// current record.
+// current record. A file that can't be loaded raises the engine's ReportException.
 using System.Xml;
 
 namespace DataDynamics.ActiveReports.DataSources
@@ -16,7 +16,8 @@ namespace DataDynamics.ActiveReports.DataSources
         internal void Open()
         {
             Document = new XmlDocument();
-            Document.Load(FileURL);
+            try { Document.Load(FileURL); }
+            catch (System.Exception e) when (e is System.IO.IOException || e is XmlException) { throw new ReportException(e.Message); }
             NodeList = Document.SelectNodes(RecordsetPattern);
             CurrentPosition = 0;
         }

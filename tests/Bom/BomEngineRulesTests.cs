@@ -114,8 +114,9 @@ namespace SteelAddOns.Tests.Bom
 
         /// <summary>
         /// Parts list lines sort by the template's Sort keys: natural order (A9 before A10) by default,
-        /// string order for type 1, numbers for type 2 (2.9 before 2.10 descending); an empty value
-        /// comes last going up and first going down; a second key decides between equal first keys.
+        /// string order for type 1, numbers for type 2 (2.9 before 2.10 descending); a dir other than Up
+        /// goes down, as the sorting dialog reads it; an empty value comes last going up and first going
+        /// down; a second key decides between equal first keys.
         /// </summary>
         [Fact]
         public void LinesSortByTheTemplatesKeysWithTheirDirectionAndType()
@@ -128,6 +129,7 @@ namespace SteelAddOns.Tests.Bom
 
             Assert.Equal(new[] { "A2", "A9", "A10", "B1", "" }, Column0(Txt(Layout("<Sorting><Sort key='INum' dir='Up' /></Sorting>"), plates)));
             Assert.Equal(new[] { "", "B1", "A10", "A9", "A2" }, Column0(Txt(Layout("<Sorting><Sort key='INum' dir='Down' /></Sorting>"), plates)));
+            Assert.Equal(new[] { "", "B1", "A10", "A9", "A2" }, Column0(Txt(Layout("<Sorting><Sort key='INum' dir='0' /></Sorting>"), plates)));
             Assert.Equal(new[] { "A10", "A2", "A9", "B1", "" }, Column0(Txt(Layout("<Sorting><Sort key='INum' type='1' /></Sorting>"), plates)));
             Assert.Equal(new[] { "A9", "A10", "A2", "B1", "" },
                 Column0(Txt(Layout("<Sorting><Sort key='IName' /><Sort key='ILength' dir='Down' type='2' /></Sorting>"), plates)));

@@ -53,21 +53,26 @@ namespace SteelAddOns.Tests.Bom
             Assert.False(File.Exists(BomUtils.GetProcessXMLFullPath()));
         }
 
+        /// <summary>The footer row keeps its cells in their columns: Sum under Weight, the total under Total.</summary>
         [Fact]
-        public void HtmlExportTakesTheNextFreeNumber()
+        public void HtmlExportTakesTheNextFreeNumberAndKeepsCellsInTheirColumns()
         {
             RunMain("/html", _models, "Tower.dwg", "1", "0", "1");
             RunMain("/html", _models, "Tower.dwg", "1", "0", "1");
 
-            Assert.Contains("<tr><td>101</td><td>PL 10x200</td><td>2</td><td>300</td><td>4.71</td><td>9.42</td><td>600</td></tr>", File.ReadAllText(Bom("HtmlExport2.html")));
+            string html = File.ReadAllText(Bom("HtmlExport2.html"));
+            Assert.Contains("<tr><td>101</td><td>PL 10x200</td><td>2</td><td>300</td><td>4.71</td><td>9.42</td><td>600</td></tr>", html);
+            Assert.Contains("<tr><td></td><td></td><td></td><td></td><td>Sum</td><td>293.1</td><td></td></tr>", html);
         }
 
         [Fact]
-        public void SilentExcelExportIsNamedAfterTheTemplate()
+        public void SilentExcelExportIsNamedAfterTheTemplateAndKeepsCellsInTheirColumns()
         {
             RunMain("/excel", _models, "Tower.dwg", "1", "0", "1", "-", "0", "/Silent");
 
-            Assert.Contains("<Cell><Data ss:Type=\"String\">M16x50</Data></Cell><Cell><Data ss:Type=\"Number\">4</Data></Cell>", File.ReadAllText(Bom("Parts list.xls")));
+            string xls = File.ReadAllText(Bom("Parts list.xls")), empty = "<Cell><Data ss:Type=\"String\"></Data></Cell>";
+            Assert.Contains("<Cell><Data ss:Type=\"String\">M16x50</Data></Cell><Cell><Data ss:Type=\"Number\">4</Data></Cell>", xls);
+            Assert.Contains("<Row>" + string.Concat(Enumerable.Repeat(empty, 4)) + "<Cell><Data ss:Type=\"String\">Sum</Data></Cell><Cell><Data ss:Type=\"Number\">293.1</Data></Cell>" + empty + "</Row>", xls);
         }
 
         [Fact]

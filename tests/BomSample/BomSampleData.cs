@@ -23,7 +23,7 @@ namespace BomSample
 
         static readonly string Rpx = @"<ActiveReportsLayout Version=""3.1"" PrintWidth=""10080"">
   <PageSettings LeftMargin=""720"" RightMargin=""720"" TopMargin=""720"" BottomMargin=""720"" PaperWidth=""11906"" PaperHeight=""16838"" />
-  <ReportType><Type>2</Type><Sorting><Sort key=""INum"" dir=""0"" /></Sorting><UnitLength type=""3"" repre=""3"" prec=""1"" /><UnitWeight type=""1002"" repre=""1009"" prec=""112"" /></ReportType>
+  <ReportType><Type>2</Type><Sorting><Sort key=""INum"" dir=""Up"" /></Sorting><UnitLength type=""3"" repre=""3"" prec=""1"" /><UnitWeight type=""1002"" repre=""1009"" prec=""112"" /></ReportType>
   <Sections>
     <Section Type=""ReportHeader"" Name=""ReportHeader"" Height=""360"">
       <Control Type=""AR.Label"" Name=""lblTitle"" Left=""0"" Top=""0"" Width=""2880"" Height=""288"" Caption=""Parts list"" Tag=""%%text(1)"" />

@@ -149,7 +149,7 @@ namespace SteelAddOns.Tests.BomUi
                 On<frmTemplateDesigner>(d => { SelectNode(d, "txtName"); Click(d, "btnField"); }),
                 On<frmFieldContent>(f => { Select(f, "TokenList", "Material"); Click(f, "btnOK"); }),
                 On<frmTemplateDesigner>(d => { SelectNode(d, "Detail"); Click(d, "btnSorting"); }),
-                On<frmSorting>(f => { Select(f, "FreeTokens", "Length"); Click(f, "btnLeft"); Click(f, "btnOk"); }),
+                On<frmSorting>(f => { Select(f, "FreeTokens", "Length"); Click(f, "btnLeft"); Select(f, "SortTokens", "Length"); Click(f, "btnUp"); Click(f, "btnOk"); }),
                 On<frmTemplateDesigner>(d => { Click(d, "btnSave"); Click(d, "btnPreview"); }),
                 On<frmViewerForm>(v => { Click(v, "btnSave"); v.Close(); }),
                 On<frmTemplateDesigner>(d => d.Close()));
@@ -158,11 +158,24 @@ namespace SteelAddOns.Tests.BomUi
             var layout = new XmlDocument();
             layout.LoadXml(definition);
             Assert.Equal("IMaterial", layout.SelectSingleNode("//Control[@Name='txtName']/@DataField").Value);
-            Assert.Equal(new[] { "INum", "ILength" }, layout.SelectNodes("//ReportType/Sorting/Sort/@key").Cast<XmlNode>().Select(n => n.Value));
+            Assert.Equal(new[] { "ILength Up", "INum Up" }, layout.SelectNodes("//ReportType/Sorting/Sort").Cast<XmlElement>().Select(n => n.GetAttribute("key") + " " + n.GetAttribute("dir")));
             var document = new Document();
             document.Load(Path.Combine(_models, "Tower", "BOM", "Parts list.rdf"));
-            Assert.Contains(document.Pages[0].Items, i => i.Text == "S355");
+            Assert.Equal(new[] { "S355", "S235", "S235" }, document.Pages[0].Items.Select(i => i.Text).Where(t => t == "S355" || t == "S235"));
             Assert.Equal(@"BOM\Parts list.rdf", HostUpdates().Single().GetAttribute("RelativeDocName"));
+        }
+
+        [Fact]
+        public void MissingExtractIsReportedAndNothingIsExported()
+        {
+            File.Delete(Path.Combine(_models, "Tower", "Extracts", "Tower.xml"));
+            string shown = null;
+
+            RunMainWith(new[] { "/txt", _models, "Tower.dwg", "1", "0", "1" },
+                On<Form>(m => { shown = m.GetType().Name; m.Close(); }));
+
+            Assert.Equal("MessageBoxForm", shown);
+            Assert.Empty(Directory.GetFiles(Path.Combine(_models, "Tower", "BOM")));
         }
 
         [Fact]
