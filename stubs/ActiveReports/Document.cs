@@ -141,7 +141,10 @@ namespace DataDynamics.ActiveReports.Document
         internal IEnumerable<List<string>> Rows(bool inColumns = false)
         {
             var columns = new List<float>();
-            foreach (Page p in Pages) foreach (var i in p.Items) if (i.Text != null && !columns.Contains(i.Left)) columns.Add(i.Left);
+            foreach (Page p in Pages)
+                foreach (var i in p.Items)
+                    if (i.Text != null && !columns.Contains(i.Left))
+                        columns.Add(i.Left);
             columns.Sort();
             foreach (Page p in Pages)
                 foreach (var s in p.Sections)
@@ -149,9 +152,18 @@ namespace DataDynamics.ActiveReports.Document
                     var items = s.Items.FindAll(i => i.Text != null);
                     if (items.Count == 0) continue;
                     items.Sort((a, b) => a.Left != b.Left ? a.Left.CompareTo(b.Left) : a.Top.CompareTo(b.Top));
-                    if (!inColumns) { yield return items.ConvertAll(i => i.Text); continue; }
+                    if (!inColumns)
+                    {
+                        yield return items.ConvertAll(i => i.Text);
+                        continue;
+                    }
                     var row = new List<string>();
-                    foreach (var i in items) { while (row.Count < columns.IndexOf(i.Left)) row.Add(""); row.Add(i.Text); }
+                    foreach (var i in items)
+                    {
+                        while (row.Count < columns.IndexOf(i.Left))
+                            row.Add("");
+                        row.Add(i.Text);
+                    }
                     while (row.Count < columns.Count) row.Add("");
                     yield return row;
                 }

@@ -16,8 +16,14 @@ namespace DataDynamics.ActiveReports.DataSources
         internal void Open()
         {
             Document = new XmlDocument();
-            try { Document.Load(FileURL); }
-            catch (System.Exception e) when (e is System.IO.IOException || e is XmlException) { throw new ReportException(e.Message); }
+            try
+            {
+                Document.Load(FileURL);
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is XmlException)
+            {
+                throw new ReportException(e.Message);
+            }
             NodeList = Document.SelectNodes(RecordsetPattern);
             CurrentPosition = 0;
         }
