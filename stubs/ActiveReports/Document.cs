@@ -141,11 +141,14 @@ namespace DataDynamics.ActiveReports.Document
         internal IEnumerable<List<string>> Rows(bool inColumns = false)
         {
             var columns = new List<float>();
-            foreach (Page p in Pages)
-                foreach (var i in p.Items)
-                    if (i.Text != null && !columns.Contains(i.Left))
-                        columns.Add(i.Left);
-            columns.Sort();
+            if (inColumns)
+            {
+                foreach (Page p in Pages)
+                    foreach (var i in p.Items)
+                        if (i.Text != null && !columns.Contains(i.Left))
+                            columns.Add(i.Left);
+                columns.Sort();
+            }
             foreach (Page p in Pages)
                 foreach (var s in p.Sections)
                 {
