@@ -295,7 +295,21 @@ namespace Advance.AdvDataPanel
             {
                 if (m_DataPanelWindow != null)
                 {
-                    nIsVisible = (m_DataPanelWindow.Visibility == Visibility.Visible) ? 1 : 0;
+                    int nVisible = 0;
+                    if (m_DataPanelWindow.Dispatcher.CheckAccess())
+                    {
+                        nVisible = (m_DataPanelWindow.Visibility == Visibility.Visible) ? 1 : 0;
+                    }
+                    else
+                    {
+                        m_DataPanelWindow.Dispatcher.Invoke(System.Windows.Threading.DispatcherPriority.Background,
+                            (Action)(() =>
+                            {
+                                nVisible = (m_DataPanelWindow.Visibility == Visibility.Visible) ? 1 : 0;
+                            }));
+                    }
+
+                    nIsVisible = nVisible;
                 }
             }
             catch (Exception)
