@@ -12,7 +12,7 @@ namespace Advance.AdvDataPanel
     /// <summary>
     /// Loads and caches images by name. The sources are tried in this order: a managed resource
     /// assembly, a native resource DLL, a file under ResourcePath, then the embedded placeholder.
-    /// Owns the native module handle and frees it on dispose or finalization.
+    /// Owns the native module handles and frees them on dispose or finalization.
     /// </summary>
     public class BitmapUtils : IDisposable
     {
@@ -22,6 +22,7 @@ namespace Advance.AdvDataPanel
         private string m_strAlternativeResourcePath = "";
         private List<string> m_UnmanagedResources = new List<string>();
         private IntPtr m_hMod = IntPtr.Zero;
+        private Dictionary<string, IntPtr> m_ModuleHandles = new Dictionary<string, IntPtr>();
 
         public BitmapUtils(string strResourcePath, string strAlternativeResourcePath)
         {
@@ -155,14 +156,15 @@ namespace Advance.AdvDataPanel
                             try
                             {
                                 //try to find the resource inside the resource DLL
-                                if (m_hMod == IntPtr.Zero)
+                                if (m_ModuleHandles.TryGetValue(resourceDllName, out m_hMod) == false)
                                 {
-                                    // The module handle is loaded once and reused for every later
-                                    // native lookup.
+                                    // Each module handle is loaded once per DLL and reused for
+                                    // later native lookups in that DLL.
                                     m_hMod = NativeMethods.LoadLibraryEx(resourceDllName, IntPtr.Zero, 0x00000040);
                                     if (m_hMod != IntPtr.Zero)
                                     {
                                         m_UnmanagedResources.Add(resourceDllName);
+                                        m_ModuleHandles.Add(resourceDllName, m_hMod);
                                     }
                                 }
 
@@ -263,15 +265,15 @@ namespace Advance.AdvDataPanel
         #region IDisposable Members
 
         /// <summary>
-        /// The module is freed on both the dispose and finalizer paths, because the handle is
+        /// The modules are freed on both the dispose and finalizer paths, because the handles are
         /// unmanaged.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             //not managed
-            if (m_hMod != IntPtr.Zero)
+            foreach (IntPtr hMod in m_ModuleHandles.Values)
             {
-                NativeMethods.FreeLibrary(m_hMod);
+                NativeMethods.FreeLibrary(hMod);
             }
         }
 
