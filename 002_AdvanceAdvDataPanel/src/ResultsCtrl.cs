@@ -311,7 +311,7 @@ namespace Advance.AdvDataPanel
                 System.ComponentModel.ListSortDirection sortDirection = m_rc.SortDirection;
                 // Clicking the same column again flips the direction, while a new column always
                 // starts ascending.
-                if (m_rc.ColumnIndex == e.Column.DisplayIndex)
+                if (m_rc.ColumnIndex == dgResults.Columns.IndexOf(e.Column))
                 {
                     if (sortDirection == System.ComponentModel.ListSortDirection.Ascending)
                     {
@@ -327,10 +327,9 @@ namespace Advance.AdvDataPanel
                     sortDirection = System.ComponentModel.ListSortDirection.Ascending;
                 }
                 m_rc.SortDirection = sortDirection;
-                // DisplayIndex is used as the row's ItemArray index, so the two only match while
-                // hidden colour columns come after the visible ones and no column has been
-                // reordered.
-                m_rc.ColumnIndex = e.Column.DisplayIndex;
+                // The column's position in the generated Columns collection is used as the row's
+                // ItemArray index, which stays the same when columns are reordered on screen.
+                m_rc.ColumnIndex = dgResults.Columns.IndexOf(e.Column);
                 e.Column.SortDirection = sortDirection;
 
                 if (m_cv != null)
@@ -374,9 +373,9 @@ namespace Advance.AdvDataPanel
             int nCount = X.Length;
             for (int i = 0; i < nCount; i++)
             {
-                // Every cell is cast to string, so this assumes the DataSet inferred only string
-                // columns.
-                if (!string.IsNullOrEmpty((string)X[i]))
+                // Every cell is read as a string, so this assumes the DataSet inferred only string
+                // columns; DBNull counts as empty.
+                if (!string.IsNullOrEmpty(X[i] as string))
                 {
                     bAllItemsEmptyInRowX = false;
                     break;
@@ -384,7 +383,7 @@ namespace Advance.AdvDataPanel
             }
             for (int i = 0; i < nCount; i++)
             {
-                if (!string.IsNullOrEmpty((string)Y[i]))
+                if (!string.IsNullOrEmpty(Y[i] as string))
                 {
                     bAllItemsEmptyInRowY = false;
                     break;
@@ -407,8 +406,8 @@ namespace Advance.AdvDataPanel
                 return -1;
             }
 
-            string strX = (string)X[this.ColumnIndex];
-            string strY = (string)Y[this.ColumnIndex];
+            string strX = X[this.ColumnIndex] as string ?? "";
+            string strY = Y[this.ColumnIndex] as string ?? "";
             double dblXValue;
             double dblYValue;
 
