@@ -94,6 +94,8 @@ namespace Autodesk.AdvanceSteel.ASSettings
                     // A value that is no longer in memory comes back null, and fileData.Add then
                     // ignores it.
                     object val = _Root.Get(strKeyFromRoot, strValuename, out vt);
+                    if (vt == ASSettingsKey.ValueType.Binary && val != null)
+                        val = Convert.FromBase64String((string)val);
                     fileData.Add(strSubKey, strValuename, vt, val);
                 }
                 if (bResetChanges)

@@ -76,6 +76,21 @@ namespace SteelAddOns.Tests.Settings
             Assert.Equal(6, H.GetValue(_key + @"\Bolts", "Count", null));
         }
 
+        [Fact]
+        public void LocalEditsOfAnyTypeSurviveAMergeWithTheFile()
+        {
+            var memory = new ASSettingsData("HKEY_CURRENT_USER");
+            memory.Add(@"HKEY_CURRENT_USER\Settings", "Bytes", ASSettingsKey.ValueType.Binary, new byte[] { 1, 2, 3 });
+            memory.Modified.Add(@"HKEY_CURRENT_USER\Settings\Bytes");
+            var file = new ASSettingsData("HKEY_CURRENT_USER");
+            file.Add(@"HKEY_CURRENT_USER\Settings", "Other", ASSettingsKey.ValueType.String, "x");
+
+            memory.SyncMemoryWith(file, true);
+
+            Assert.Equal(new byte[] { 1, 2, 3 }, memory.Get(@"HKEY_CURRENT_USER\Settings", "Bytes", null, out _));
+            Assert.Equal("x", memory.Get(@"HKEY_CURRENT_USER\Settings", "Other", null, out _));
+        }
+
         private readonly string _root = Path.Combine(Path.GetTempPath(), "asrules-" + Guid.NewGuid().ToString("N"));
         private string Bin => Path.Combine(_root, "bin");
         private string Data => Path.Combine(_root, "data");
