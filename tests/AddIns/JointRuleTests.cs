@@ -45,9 +45,9 @@ namespace SteelAddOns.Tests.AddIns
             Assert.Equal("beam C1 from (1000, 0, 0) to (1000, 0, 3000)", joint.InputObjects.Single().ToString());
             CreatedObjectInformation created = joint.CreatedObjects.Single();
             Assert.Equal("Plate", created.JointTransferId);
-            // The plate lies in the plane at the column's start, normal to the column, centred on the
-            // model origin projected onto it.
-            Assert.StartsWith("plate centre (0, 0, 0) normal (0, 0, 1)", created.CreatedObject.ToString());
+            // The plate lies in the plane at the column's start, normal to the column, centred on
+            // that start, with the joint's plate thickness.
+            Assert.Equal("plate centre (1000, 0, 0) normal (0, 0, 1) default size thickness 10 portioning 0", created.CreatedObject.ToString());
             Assert.Same(created.CreatedObject, DatabaseManager.Open(created.CreatedObject.Id));
 
             NativeFiler saved = new NativeFiler();

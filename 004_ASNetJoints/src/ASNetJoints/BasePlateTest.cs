@@ -90,7 +90,8 @@ namespace ASNetJoints
 
                         // The plate lies in the plane through the start origin, with the start X
                         // axis as its normal.
-                        Plate p = new Plate(new Plane(csOrigin, csXVector), new Point3d(0, 0, 0));
+                        Plate p = new Plate(new Plane(csOrigin, csXVector), csOrigin);
+                        p.Thickness = _plateThickness;
                         // The plate has to be written to the database before it can be handed to
                         // the joint as a created object.
                         p.WriteToDb();
