@@ -48,7 +48,7 @@ namespace Advance.AdvSettings
         {
             // Any failure, such as a colour string that ColorConverter cannot parse, ends this
             // method at that point. Every later step is skipped, including the label texts and
-            // icons, and the dialog still opens.
+            // icons, and the dialog still opens with OK disabled.
             try
             {
                 // The styles must be fetched before any text box is filled, because setting Text
@@ -60,8 +60,7 @@ namespace Advance.AdvSettings
                 m_dCategoryOpacity = m_SettingsData.PaletteCategoryOpacity;
                 m_dTitleBarOpacity = m_SettingsData.PaletteTitleBarOpacity;
                 // ConvertFromString throws on an unparseable string and returns null for an empty
-                // one. A null result makes the cast throw, so either case lands in the empty
-                // catch.
+                // one. A null result makes the cast throw, so either case lands in the catch.
                 m_TextColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(m_SettingsData.TextColor);
                 m_ItemColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(m_SettingsData.PaletteItemBkgColor);
                 m_BackgroundColor = (Color)System.Windows.Media.ColorConverter.ConvertFromString(m_SettingsData.BkgColor);
@@ -170,8 +169,10 @@ namespace Advance.AdvSettings
                 // Prompts are read last, so a missing prompt keeps the text set in the XAML.
                 ReadControlsPrompts(promptsPath);
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                btnOk.IsEnabled = false;
+                MessageBox.Show(ex.Message);
 			}
         }
         /// <summary>
@@ -1017,8 +1018,8 @@ namespace Advance.AdvSettings
 
                 if (bChanged)
                 {
-                    // Serialize runs before DialogResult is set. If it throws, the empty catch
-                    // keeps the dialog open, while SettingsData already holds the new values.
+                    // Serialize runs before DialogResult is set. If it throws, the catch reports
+                    // the error and keeps the dialog open, while SettingsData already holds the new values.
                     m_SettingsData.Serialize(m_strXmlPath);
                     this.DialogResult = true;
                 }
@@ -1028,8 +1029,9 @@ namespace Advance.AdvSettings
                 }
                 this.Close();
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
         /// <summary>
@@ -1073,7 +1075,7 @@ namespace Advance.AdvSettings
         string m_strXmlPath = "";
         /// <summary>
         /// These initial values matter only if InitializeControls fails before copying from
-        /// SettingsData, since its exception is swallowed and the window still opens.
+        /// SettingsData, since its exception is reported, OK is disabled and the window still opens.
         /// </summary>
         double m_dOpacity = 0.05;
         double m_dItemOpacity = 0.2;
