@@ -221,7 +221,7 @@ namespace ManagementTools
                         astBase.RenameBoltFromStandard( boltName , newName);
 
                         LoadBolts();
-                        loadBoltNames(boltName);
+                        loadBoltNames(newName);
                     }
                 }
             }
@@ -663,8 +663,9 @@ namespace ManagementTools
                 cboWNTypes.ItemsSource = table.DefaultView;
                 cboWNTypes.DisplayMemberPath = endNameColumn;
                 cboWNTypes.SelectedValuePath = endIdColumn;
-                // Selecting the key makes the combo show the item picked in the side list.
-                cboWNTypes.SelectedValue = key;
+                // Selecting the key makes the combo show the item picked in the side list. The key
+                // is a value of the shown column, so it is found in the view sorted by it.
+                cboWNTypes.SelectedIndex = table.DefaultView.Find(key);
             }
         }
 
