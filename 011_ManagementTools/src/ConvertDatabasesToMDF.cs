@@ -146,7 +146,7 @@ namespace ManagementTools
                 var dbPath = dbList[i];
 
                 // Checking if the database file is a MicroSoft Access Database File
-                if (Path.GetExtension(dbPath).EndsWith("mdb"))
+                if (Path.GetExtension(dbPath).EndsWith("mdb", StringComparison.OrdinalIgnoreCase))
                 {
                     // Show the progress
                     var dbName = Path.GetFileName(dbPath);

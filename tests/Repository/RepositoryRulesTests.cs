@@ -194,15 +194,16 @@ namespace SteelAddOns.Tests.Repository
         public void ConvertedFilesStayBesideTheirSource_ImportsConvertWithoutOverwriting()
         {
             string old = MakeFile("old.mdb", "CREATE TABLE [T] ([K] INT)");
+            string upper = MakeFile("UPPER.MDB", "CREATE TABLE [T] ([K] INT)");
             string mine = MakeFile("mine.mdb", "CREATE TABLE [T] ([K] INT)");
             string mineMdf = MakeFile("mine.mdf", "CREATE TABLE [Mine] ([K] INT)");
             DatabaseMigration._dbUpgradedList.Clear();
 
-            // the Convert tile on old.mdb, as its progress window runs it
+            // the Convert tile on old.mdb and UPPER.MDB, as its progress window runs it
             var convert = (ConvertDatabasesToMDF)FormatterServices.GetUninitializedObject(typeof(ConvertDatabasesToMDF));
             foreach (string list in new[] { "dbListConverted", "dbListSkipped", "dbListFailed" })
                 typeof(ConvertDatabasesToMDF).GetField(list, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(convert, new ArrayList());
-            typeof(ConvertDatabasesToMDF).GetField("dbList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(convert, new[] { old });
+            typeof(ConvertDatabasesToMDF).GetField("dbList", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(convert, new[] { old, upper });
             typeof(ConvertDatabasesToMDF).GetMethod("convertDB", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(convert, new object[] { new NoProgress() });
 
             // then an import of mine.mdb, which has a mine.mdf beside it: converted into a working copy
@@ -211,7 +212,7 @@ namespace SteelAddOns.Tests.Repository
             string copy = DatabaseMigration.CreateFileCopy(working);
             DatabaseMigration.CleanupSQLUpgradedDatabases();
 
-            Assert.True(File.Exists(Path.ChangeExtension(old, "mdf")));
+            Assert.True(File.Exists(Path.ChangeExtension(old, "mdf")) && File.Exists(Path.ChangeExtension(upper, "mdf")));
             Assert.Contains("Mine", Tables(mineMdf));
             Assert.False(File.Exists(working) || Directory.Exists(Path.GetDirectoryName(working)) || Directory.Exists(Path.GetDirectoryName(copy)));
         }
