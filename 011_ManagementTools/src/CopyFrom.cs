@@ -178,9 +178,9 @@ namespace ManagementTools
 
                 }
             }
-            // Runs even when diCopies is null, so a null result from GetFilteredDiameters throws
-            // here.
-            this.cboBoltDiameter.ItemsSource = ((IListSource)diCopies).GetList();
+            // Runs even when diCopies is null, so a null result from GetFilteredDiameters clears
+            // the list here.
+            this.cboBoltDiameter.ItemsSource = diCopies != null ? ((IListSource)diCopies).GetList() : null;
         }
 
         private void cboBoltDiameter_SelectionChanged(object sender, SelectionChangedEventArgs e)
