@@ -361,7 +361,7 @@ namespace ManagementTools
                     // Zero or several matching rows fall back to the default order.
                     if (rowProfTables.Length == 1)
                     {
-                        string sorter = (rowProfTables[0]["OrderBy"] as string);
+                        string sorter = (rowProfTables[0]["OrderBy"] as string) ?? string.Empty;
                         string[] splitSorter = sorter.Split(',');
 
                         if (splitSorter.Length != 0)
@@ -377,10 +377,9 @@ namespace ManagementTools
                                 // skipped, so a stale OrderBy entry doesn't make Select throw.
                                 if (table.Columns.Contains(column))
                                 {
-                                    // The "i > 0" test counts positions in the OrderBy list, not
-                                    // columns already added. If the first listed column is missing
-                                    // from the table, the result starts with a comma.
-                                    if (i > 0 && splitSorter.Length > 1)
+                                    // A comma is added only after a column has already been
+                                    // added, so skipped columns leave no stray separator.
+                                    if (sOrderBy.Length > 0)
                                     {
                                         sOrderBy += @",";
                                     }
