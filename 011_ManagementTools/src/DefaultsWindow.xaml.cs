@@ -745,6 +745,11 @@ namespace ManagementTools
 
         private bool IsNamingStringValid(string newProfile)
         {
+            if (string.IsNullOrEmpty(newProfile))
+            {
+                return false;
+            }
+
             if (CbProfileList.Items.Contains(newProfile))
             {
                 // The message box is posted at Background priority, so the caller returns false
@@ -1083,6 +1088,7 @@ namespace ManagementTools
                     // A save happens on every valid keystroke, not only when the edit is
                     // committed.
                     SavePropertyToDatabase(itemCast.propertyKey, value, itemCast.propertyDb);
+                    castTextBox.Tag = castTextBox.Text;
 
                     break;
                 }
@@ -1102,7 +1108,9 @@ namespace ManagementTools
                     // is reset to the last accepted value.
                     if (_errorBaloon.IsVisible)
                     {
-                        castTextBox.Text = Convert.ToString(itemCast.propertyValue);
+                        castTextBox.TextChanged -= this.PropertyInput_TextChanged;
+                        castTextBox.Text = castTextBox.Tag as string ?? Convert.ToString(itemCast.propertyValue);
+                        castTextBox.TextChanged += this.PropertyInput_TextChanged;
                         HideErrorBaloon();
                         break;
                     }
@@ -2009,7 +2017,7 @@ namespace ManagementTools
                         cacheData.defaultInt.Copy(),
                         cacheData.defaultDbl.Copy(),
                         cacheData.defaultStr.Copy(),
-                        _defaultsSubGroupsCache.Copy(),
+                        _defaultsSubGroupsCache != null ? _defaultsSubGroupsCache.Copy() : new DataTable(),
                         _defaultsGroupsCache.Copy(),
                         _defaultsAssignCache.Copy()
                     }
@@ -2075,7 +2083,7 @@ namespace ManagementTools
                     _defaultsDatabaseCache[0].defaultInt.Copy(),
                     _defaultsDatabaseCache[0].defaultDbl.Copy(),
                     _defaultsDatabaseCache[0].defaultStr.Copy(),
-                    _defaultsSubGroupsCache.Copy(),
+                    _defaultsSubGroupsCache != null ? _defaultsSubGroupsCache.Copy() : new DataTable(),
                     _defaultsGroupsCache.Copy(),
                     _defaultsAssignCache.Copy()
                 };
