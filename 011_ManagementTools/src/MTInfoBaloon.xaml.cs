@@ -88,13 +88,24 @@ namespace ManagementTools
             Top = Application.Current.MainWindow.Top + yOffset;
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         BitmapSource convertBitmapToBitmapSource(System.Drawing.Bitmap bmp)
         {
-            return Imaging.CreateBitmapSourceFromHBitmap(
-                           bmp.GetHbitmap(),
+            IntPtr hBitmap = bmp.GetHbitmap();
+            try
+            {
+                return Imaging.CreateBitmapSourceFromHBitmap(
+                           hBitmap,
                            IntPtr.Zero,
                            Int32Rect.Empty,
                            BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally
+            {
+                DeleteObject(hBitmap);
+            }
         }
 
         private void SetIcon(MessageBoxImage image)
