@@ -15,6 +15,7 @@ namespace ManagementTools
     public partial class MTLinetypeControl : UserControl
     {
         private string _selectedLinetype = string.Empty;
+        private string[] _linetypes = new string[0];
 
         /// <summary>
         /// Switching the linetype file empties both caches, so the next control built parses the
@@ -41,8 +42,9 @@ namespace ManagementTools
                     ParseLinetypeFile(GetASteelLinetypeFile());
             }
 
-            // The combo shows descriptions while the selection is read from _linetypeCache by the
-            // same index, so both lists must stay the same length and order.
+            // The combo shows descriptions while the selection is read from this control's copy of
+            // _linetypeCache by the same index, so both lists must stay the same length and order.
+            _linetypes = _linetypeCache.ToArray();
             CbLinetypes.ItemsSource = _descriptionCache.ToArray();
             CbLinetypes.SelectionChanged += new SelectionChangedEventHandler(CbLinetypes_SelectionChanged);
         }
@@ -73,7 +75,7 @@ namespace ManagementTools
             // Names are compared upper-case, so "Hidden" and "HIDDEN" find the same entry; a name
             // not in the file is still shown and kept as the selection.
             type = type.ToUpper();
-            int index = _linetypeCache.IndexOf(type);
+            int index = Array.IndexOf(_linetypes, type);
             if (index < 0)
             {
                 TxtSelection.Content = type;
@@ -93,7 +95,7 @@ namespace ManagementTools
 
         private void CbLinetypes_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            _selectedLinetype = _linetypeCache[CbLinetypes.SelectedIndex];
+            _selectedLinetype = _linetypes[CbLinetypes.SelectedIndex];
             TxtSelection.Content = _selectedLinetype;
             if (linetypeValueChanged != null)
                 linetypeValueChanged(this, new EventArgs());
