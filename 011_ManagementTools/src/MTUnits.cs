@@ -488,20 +488,13 @@ namespace ManagementTools
         /// <param name="fileName"></param>
         public virtual void Serialize(string fileName)
         {
-            try
+            // File.Create truncates an existing file, so a failed serialization can leave a
+            // partly written or empty file; errors are passed on to the caller.
+            using (StreamWriter outFile = new StreamWriter(File.Create(fileName)))
             {
-                // File.Create truncates an existing file, so a failed serialization can leave a
-                // partly written or empty file; errors are swallowed here.
-                using (StreamWriter outFile = new StreamWriter(File.Create(fileName)))
-                {
-                    System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(this.GetType());
-                    xs.Serialize(outFile, this);
-                    outFile.Flush();
-                }
-            }
-            catch (Exception)
-            {
-                // ignored
+                System.Xml.Serialization.XmlSerializer xs = new System.Xml.Serialization.XmlSerializer(this.GetType());
+                xs.Serialize(outFile, this);
+                outFile.Flush();
             }
         }
         /// <summary>
