@@ -99,16 +99,16 @@ namespace ManagementTools
             DataRow[] rows1 = tableUnitsDistance.Select(KEY + " = " + unitDistance);
             DataRow[] rows2 = tableUnitsType.Select(KEY + " = " + unitType);
             DataRow[] rows3 = tableUnitsPrecision.Select(KEY + " = " + unitPrecision);
-            // Any single match takes this branch, but all three row arrays are indexed, so each
-            // key must exist in its table.
-            if (rows1.Length > 0 || rows2.Length > 0 || rows3.Length > 0)
+            // All three row arrays are indexed, so this branch is taken only when each key exists
+            // in its table.
+            if (rows1.Length > 0 && rows2.Length > 0 && rows3.Length > 0)
             {
                 enabled = true;
                     format += rows1[0][RUN_NAME].ToString() + ", " + rows2[0][RUN_NAME].ToString() + ", " + rows3[0][RUN_NAME].ToString();
             }
             else
             {
-                // When none of the keys is found, as for "[0,0,0]", the button shows the unused
+                // When a key is not found, as for "[0,0,0]", the button shows the unused
                 // prompt and the popup opens with the unit boxes disabled.
                 enabled = false;
                 format += IDS_UNITS_UNUSED;
