@@ -702,14 +702,17 @@ namespace ManagementTools
 
       txtMaterialDrawing.Text = drawing;
       
-      // An empty density leaves the previous text in the box, unlike the stress fields, which are
-      // cleared.
+      // An empty density clears the box, like the stress fields.
       if (density != "")
       {
         // The stored density is scaled by 1e9 before it is handed to the specific-weight unit. For
         // example, a stored 7.85e-6 displays as 7850 in that unit's base form.
         double dens = Utilities.ConvertToDouble(density) * 1e9;
         txtMaterialWeight.Text = MTUnits.Instance.Units.GetUnit(Unit.eUnitType.kSpecific_Weight).GetDisplayString(dens, false, false, false, false, ' ', false, false);
+      }
+      else
+      {
+        txtMaterialWeight.Text = "";
       }
     }
 
@@ -1712,10 +1715,9 @@ namespace ManagementTools
         string val = ApprovalStatusListBox.SelectedValue.ToString();
         DataRow currentRow = ((ApprovalStatusListBox.Items[ApprovalStatusListBox.SelectedIndex] as DataRowView).Row);
         string selectionColor = colColor + " = '" + color + "'";
-        // Both lookups run against the merged table before any branch below, so the selected row
-        // itself counts as a match. Renaming a status while keeping its own color therefore finds
-        // that color already in use.
-        DataRow[] foundRowsColor = ApprovalStatusTable.Select(selectionColor);
+        // Both lookups run against the merged table before any branch below. The selected row is
+        // left out of the color matches, so keeping its own color does not count as a conflict.
+        DataRow[] foundRowsColor = ApprovalStatusTable.Select(selectionColor).Where(r => r != currentRow).ToArray();
         string selectionName = ApprovalStatusListBox.DisplayMemberPath + " = '" + name.Replace("'", "''") + "' ";
         DataRow[] foundRowsName = ApprovalStatusTable.Select(selectionName);
 
