@@ -31,9 +31,8 @@ namespace ManagementTools
             // cascade handlers do not fire yet.
             LoadSetType();
             WashersNutsTable = astBase.GetSetNutsBoltsTable();
-            // Types start out loaded for set type 1 even though no set is selected in cboSet, so a
-            // later grade query reads cboSet.SelectedValue as null, which Convert.ToInt32 turns
-            // into 0.
+            // Types start out loaded for set type 1 even though no set is selected in cboSet, and
+            // the grade and diameter queries use the same type 1 until a set is selected.
             LoadNutsWashersType(1);
         }
 
@@ -160,7 +159,7 @@ namespace ManagementTools
                 //fill grade table
                 string id = (cboWNTypes.Items[cboWNTypes.SelectedIndex] as DataRowView)[cboWNTypes.SelectedValuePath].ToString();
 
-                DataTable GradeTable = astBase.GetSetNutsBoltsGradeCol(id, Convert.ToInt32(cboSet.SelectedValue), out string nameGrade);
+                DataTable GradeTable = astBase.GetSetNutsBoltsGradeCol(id, cboSet.SelectedIndex != -1 ? Convert.ToInt32(cboSet.SelectedValue) : 1, out string nameGrade);
                 // Grades pass through the database filter before display; the grade list is then
                 // keyed by "Key" and shown by "RunName".
                 DataTable TableGrade = astBase.GetFilteredGrades(GradeTable, false);
@@ -173,7 +172,7 @@ namespace ManagementTools
 
         private void cboWNGrade_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (cboWNGrade.SelectedIndex != -1)
+            if (cboWNGrade.SelectedIndex != -1 && cboWNTypes.SelectedIndex != -1)
             {
                 // fill Diameter table
                 string id = (cboWNTypes.Items[cboWNTypes.SelectedIndex] as DataRowView)[cboWNTypes.SelectedValuePath].ToString();
@@ -182,7 +181,7 @@ namespace ManagementTools
 
                 // nameDiam is the column holding the raw diameter and becomes the selected value
                 // path below.
-                DataTable DiameterTable = astBase.GetSetNutsBoltsDiamCol(id, Convert.ToInt32(cboSet.SelectedValue), grade, out string nameDiam);
+                DataTable DiameterTable = astBase.GetSetNutsBoltsDiamCol(id, cboSet.SelectedIndex != -1 ? Convert.ToInt32(cboSet.SelectedValue) : 1, grade, out string nameDiam);
 
                 if (DiameterTable != null)
                 {
