@@ -161,10 +161,10 @@ namespace ManagementTools
             // DataGridCell keeps its data item in the non-public RowDataItem property; it is read
             // by reflection to find the row index in the grid's items.
             var cellPropertyInfo = cell.GetType().GetProperty("RowDataItem", BindingFlags.Instance | BindingFlags.NonPublic);
-            // The row index in the grid's items is used as the index into CurrentTable.Rows, which
-            // only holds while the view is unsorted and unfiltered, with no deleted rows in
-            // between.
+            // The row index in the grid's items is used to find the cell on screen, while the
+            // table row is taken from the row view itself.
             int row = grdTable.Items.IndexOf(cellPropertyInfo.GetValue(cell, null));
+            DataRow dataRow = (cellPropertyInfo.GetValue(cell, null) as DataRowView)?.Row;
             int column = grdTable.SelectedCells[i].Column.DisplayIndex;
 
             // A cell in edit mode holds a TextBox; the value is only nulled when at most one
@@ -176,7 +176,7 @@ namespace ManagementTools
               {
                 try
                 {
-                  this.CurrentTable.Rows[row][column] = DBNull.Value;
+                  dataRow[column] = DBNull.Value;
                 }
                 catch (Exception ex)
                 {
@@ -191,7 +191,7 @@ namespace ManagementTools
             {
               try
               {
-                this.CurrentTable.Rows[row][column] = DBNull.Value;
+                dataRow[column] = DBNull.Value;
                 // Only cells outside edit mode count as changes that are saved right away; cells
                 // nulled during edit are saved when the edit is committed.
                 bChanges = true;
@@ -1008,10 +1008,13 @@ namespace ManagementTools
                 // text is compared instead; the row container only exists for rows that have been
                 // generated, so off-screen rows fall back to the raw value.
                 DataGridRow dataGridRow = this.grdTable.ItemContainerGenerator.ContainerFromIndex(rowDIPos) as DataGridRow;
-                ComboBox comboBox = this.grdTable.Columns[colDIPos].GetCellContent(dataGridRow) as ComboBox;
-                if (comboBox != null)
+                if (dataGridRow != null)
                 {
-                  selectedItem = comboBox.Text.ToLower();
+                  ComboBox comboBox = this.grdTable.Columns[colDIPos].GetCellContent(dataGridRow) as ComboBox;
+                  if (comboBox != null)
+                  {
+                    selectedItem = comboBox.Text.ToLower();
+                  }
                 }
               }
 
