@@ -578,9 +578,16 @@ namespace ManagementTools
 
             MTMessageBox.Show(strErrorMsg, strCaption, MessageBoxImage.Information);
 
-            // WriteRegistry logs its own failures and does not rethrow. Tabs still close and units
-            // still reinitialise even if saving stopped partway.
-            WriteRegistry();
+            // WriteRegistry logs its own failures and rethrows. If saving stopped partway, tabs
+            // stay open and units are not reinitialised.
+            try
+            {
+                WriteRegistry();
+            }
+            catch (Exception)
+            {
+                return;
+            }
 
             // Close all tabs
             CloseAllFromTaskbar();
@@ -842,6 +849,7 @@ namespace ManagementTools
             catch (Exception ex)
             {
                 Utilities.LogException(ex);
+                throw;
             }
         }
 
