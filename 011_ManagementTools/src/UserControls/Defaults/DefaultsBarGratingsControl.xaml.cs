@@ -319,7 +319,8 @@ namespace ManagementTools.UserControls.Defaults
             }
 
             // An empty list leaves its header blank. A non-empty list uses the indexer, which
-            // throws if the selected key is not in that list.
+            // throws if the selected key is not in that list; a missing cross bar key first
+            // falls back to the first cross bar entry.
             if (listGratingSeries.Count != 0)
             {
                 GratingSeries.Header = listGratingSeries[strGratingArr[0]];
@@ -367,6 +368,10 @@ namespace ManagementTools.UserControls.Defaults
 
             if (listCrossBar.Count != 0)
             {
+                if (!listCrossBar.ContainsKey(strGratingArr[5]))
+                {
+                    strGratingArr[5] = listCrossBar.Keys.First();
+                }
                 CrossBar.Header = listCrossBar[strGratingArr[5]];
             }
             else
