@@ -124,7 +124,7 @@ namespace ManagementTools
             int itemCount = Items.Count - 1;
             // With full-row selection, pasting starts at the first column; otherwise it starts at
             // the current column.
-            int columnDisplayIndex = SelectionUnit != DataGridSelectionUnit.FullRow ? Columns.IndexOf(CurrentColumn) : 0;
+            int columnDisplayIndex = SelectionUnit != DataGridSelectionUnit.FullRow ? CurrentColumn.DisplayIndex : 0;
             int columnCount = Columns.Count - 1;
 
             for (int row = 0, i = PreviousItemCount; i <= itemCount && row < clipboard.Count; i++, row++) {
@@ -140,7 +140,7 @@ namespace ManagementTools
                             itemCount = Items.Count - 1;
                     }
                 }
-                else if (i == itemCount)
+                else if (i == itemCount && Items[i] == System.Windows.Data.CollectionView.NewItemPlaceholder)
                     continue;
                 // Clipboard cells beyond the last column are dropped.
                 for (int col = 0, j = columnDisplayIndex; j <= columnCount && col < clipboard[row].Length; j++, col++) {
@@ -164,7 +164,7 @@ namespace ManagementTools
                 if (SelectionUnit == DataGridSelectionUnit.FullRow)
                     SelectedItem = Items[PreviousItemCount];
                 else if (SelectionUnit == DataGridSelectionUnit.Cell || SelectionUnit == DataGridSelectionUnit.CellOrRowHeader)
-                    SelectedCells.Add(new DataGridCellInfo(Items[PreviousItemCount], Columns[columnDisplayIndex]));
+                    SelectedCells.Add(new DataGridCellInfo(Items[PreviousItemCount], ColumnFromDisplayIndex(columnDisplayIndex)));
                 CommitEdit();
             }
         }
