@@ -416,6 +416,11 @@ namespace ManagementTools
             this.image1 = new Image();
 
             Grid grid = CreateFormGrid(5, 3);
+            // The three list rows share the remaining page height so each list scrolls within it.
+            for (int i = 1; i <= 3; i++)
+            {
+                grid.RowDefinitions[i].Height = new GridLength(1, GridUnitType.Star);
+            }
             Place(grid, this.lblSets, 0, 0);
             Place(grid, this.tbSet, 0, 1);
             Place(grid, this.cboSetName, 0, 2);
