@@ -335,7 +335,7 @@ namespace ManagementTools
       {
         // Each filter step needs the one before it: diameters are narrowed by anchor and grade,
         // sets by anchor, grade and diameter.
-        if (cboAnchorGrade.SelectedIndex != -1)
+        if (cboAnchorGrade.SelectedIndex != -1 && cboAnchorName.SelectedIndex != -1)
         {
           double savedDiameterValue = 0.0;
           if (cboAnchorDiameter.SelectedIndex != -1)
@@ -344,8 +344,7 @@ namespace ManagementTools
           }
 
           DataTable dtanchor = AnchorNames;
-          // This also reads cboAnchorName's selection, which is assumed set whenever a grade is
-          // selected.
+          // This also reads cboAnchorName's selection, which is checked above to be set.
           string strAnchorName = (cboAnchorName.Items[cboAnchorName.SelectedIndex] as System.Data.DataRowView)[cboAnchorName.SelectedValuePath].ToString();
           string strAnchorGrade = (cboAnchorGrade.Items[cboAnchorGrade.SelectedIndex] as System.Data.DataRowView)[cboAnchorGrade.SelectedValuePath].ToString();
           dtanchor.DefaultView.RowFilter = astBase.GetAnchorsNameFilterCriteria(strAnchorName, strAnchorGrade, -1, "");
@@ -560,7 +559,7 @@ namespace ManagementTools
     private void tbWNDiameter_Checked(object sender, RoutedEventArgs e)
     {
       //add cbo grade values
-      if (cboWNGrade.SelectedIndex != -1)
+      if (cboWNGrade.SelectedIndex != -1 && cboWNTypes.SelectedIndex != -1)
       {
         double savedDiameterValue = 0.0;
         if (cboWNDiameter.SelectedIndex != -1)
@@ -569,7 +568,7 @@ namespace ManagementTools
         }
 
         DataTable dtanchor = NutsWashersTable;
-        // This relies on a WN type being selected whenever a grade is.
+        // This relies on a WN type being selected, which is checked above.
         string strWN = (cboWNTypes.Items[cboWNTypes.SelectedIndex] as System.Data.DataRowView)[cboWNTypes.SelectedValuePath].ToString();
         string strWNGrade = (cboWNGrade.Items[cboWNGrade.SelectedIndex] as System.Data.DataRowView)[cboWNGrade.SelectedValuePath].ToString();
         dtanchor.DefaultView.RowFilter = astBase.GetSetNutsBoltsFilterCriteria(strWN, strWNGrade, -1);
