@@ -281,7 +281,7 @@ namespace ManagementTools
 			}
 
 			// Set narrowing needs a diameter. Without one, the set list keeps its current items.
-			if (cboBoltDiameter.SelectedIndex != -1)
+			if (cboBoltDiameter.SelectedIndex != -1 && cboBoltName.SelectedIndex != -1 && cboBoltGrade.SelectedIndex != -1)
 			{
 				string sSet = "";
 				if (cboSetName.SelectedIndex != -1)
@@ -417,7 +417,7 @@ namespace ManagementTools
 		{
 			// Diameter narrowing for nuts and washers needs a grade. The type index is read as
 			// well, so a type must also be selected.
-			if (cboWNGrade.SelectedIndex == -1)
+			if (cboWNGrade.SelectedIndex == -1 || cboWNTypes.SelectedIndex == -1)
 			{
 				return;
 			}
