@@ -13,9 +13,8 @@ public partial class MTMessageBox : Window
 {
 #pragma warning disable CA1416
     /// <summary>
-    /// Static, so every open box shares one result and it is never reset between calls; only the
-    /// five-argument Show returns it, and a box closed by the X or Escape returns whatever the
-    /// previous box left here.
+    /// Static, so every open box shares one result; only the five-argument Show returns it, and it
+    /// resets it to None before showing, so a box closed by the X or Escape returns None.
     /// </summary>
     private static MessageBoxResult result = MessageBoxResult.OK;
 
@@ -401,6 +400,9 @@ public partial class MTMessageBox : Window
 
         //set buttons
         messageBox.SetButtons(button);
+
+        //clear any result left by an earlier box
+        result = MessageBoxResult.None;
 
         //show dialog
         messageBox.ShowDialog();
