@@ -18,7 +18,7 @@ namespace ManagementTools
 
         /// <summary>
         /// Static, so the default owner is shared by every OptionsPage instance and exposed through
-        /// OwnerKey and OwnerText. It is only set when the stored default is found in the combo.
+        /// OwnerKey and OwnerText. It is set when the stored default is found in the combo and when another author is chosen.
         /// </summary>
         static private string ownerKey = string.Empty;
         static private string ownerText = string.Empty;     
@@ -295,6 +295,9 @@ namespace ManagementTools
             methodMngAstorSettings.SetStringValueInTable("ODBC_OwnerKey", strToModify, "Default_STR");
             methodMngAstorSettings.SetStringValueInTable("ODBC_OwnerText", valToModify, "Default_STR");
             methodMngAstorSettings.ResetCache();
+
+            ownerKey = strToModify;
+            ownerText = valToModify;
         }
 
         #endregion
