@@ -666,9 +666,9 @@ namespace MigrationCore
         private static bool MergeGUIAllowedSectionDataTables(DataTable sourceTable, ref DataTable destinationTable)
         {
             bool shouldLog = false;
-            // Max throws on an empty destination, and Field<int> throws on DBNull. Either error is
-            // caught and logged by the caller.
-            int nextKey = destinationTable.AsEnumerable().Max(r => r.Field<int>("Key"));
+            // An empty destination starts the keys at 1, and Field<int> throws on DBNull. That
+            // error is caught and logged by the caller.
+            int nextKey = destinationTable.AsEnumerable().Select(r => r.Field<int>("Key")).DefaultIfEmpty(1).Max();
             foreach (DataRow sourceRow in sourceTable.Rows)
             {
                 bool entryExists = false;

@@ -150,6 +150,19 @@ namespace SteelAddOns.Tests.Migration
         }
 
         [Fact]
+        public void JointsGUI_IntoAnEmptyTable_CopiesEveryRow()
+        {
+            string gui = "CREATE TABLE [JointsGUIAllowedSections] ([Key] INT PRIMARY KEY, [JointName] NVARCHAR(20), [JointControl] NVARCHAR(20), [AllowedSectionType] NVARCHAR(20), [AllowedSection] NVARCHAR(20))";
+            Table(Db(_old, "AstorRules"), gui, new object[] { 7, "J1", "C", "I", "HEA" }, new object[] { 8, "J1", "C", "I", "IPE" });
+            Table(Db(_cur, "AstorRules"), gui);
+
+            List<LogItem> logs = Run(BLManager.MigrateJointsGUI);
+
+            Assert.All(logs, l => Assert.True(l.Success, l.Message));
+            Assert.Equal(new[] { "1|J1|C|I|HEA", "2|J1|C|I|IPE" }, Rows("AstorRules", "JointsGUIAllowedSections"));
+        }
+
+        [Fact]
         public void Defaults_SecondRun_KeepsTheFirstSnapshotAndTheProfileTablesOnlyTakeKnownKeys()
         {
             string old = Db(_old, "AstorSettings"), cur = Db(_cur, "AstorSettings");
