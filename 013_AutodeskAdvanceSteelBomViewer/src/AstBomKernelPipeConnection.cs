@@ -91,7 +91,7 @@ namespace Autodesk.AdvanceSteel.BomViewer
                {
                   int j = 0;
                   int tokensLength = 0;
-                  tokensLength = tokens[i].Length;
+                  tokensLength = (null != tokens[i]) ? tokens[i].Length : 0;
                   bWriteSucceeded = m_pipe.Write(tokensLength);
 
                   for (j = 0; j < tokensLength; j++)
