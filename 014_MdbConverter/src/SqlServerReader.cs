@@ -26,8 +26,10 @@ namespace MdbConverter
                 {
                     // Column index 2 of the "Tables" schema collection holds TABLE_NAME.
                     String TableName = (String)Schema[2];
+                    // Column index 1 holds TABLE_SCHEMA.
+                    String TableSchema = (String)Schema[1];
 
-                    using (SqlDataAdapter da = new SqlDataAdapter($"SELECT * FROM [{TableName.Replace("]", "]]")}]", cn))
+                    using (SqlDataAdapter da = new SqlDataAdapter($"SELECT * FROM [{TableSchema.Replace("]", "]]")}].[{TableName.Replace("]", "]]")}]", cn))
                     {
                         // FillSchema first copies the keys and constraints, so the Fill that
                         // follows can raise ConstraintException. That exception is logged and the
