@@ -146,7 +146,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
             attrSet.AddAttr("IStandard", myItem.StandardKey);
 
             attrSet.AddAttr("IScrewName", myItem.NameBolt);
-            attrSet.AddAttr("IDiameter", bomUnits.astUnitOfWeight.GetDisplayString(myItem.Diameter, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("IDiameter", bomUnits.astUnitOfDistance.GetDisplayString(myItem.Diameter, bomUnits.TrimLastZeros, false));
             attrSet.SetAttr("ILength", bomUnits.astUnitOfDistance.GetDisplayString(myItem.BoltLength, bomUnits.TrimLastZeros, false));
             attrSet.AddAttr("IRadius", bomUnits.astUnitOfDistance.GetDisplayString(myItem.Radius, bomUnits.TrimLastZeros, false));
             attrSet.AddAttr("IMaterial", myItem.MaterialName);
@@ -174,20 +174,20 @@ namespace Autodesk.AdvanceSteel.AstBomReport
             attrSet.AddAttr("IStandard", myItem.StandardKey);
 
             attrSet.AddAttr("IScrewName", myItem.NameBolt);
-            attrSet.AddAttr("IDiameter", bomUnits.astUnitOfWeight.GetDisplayString(myItem.Diameter, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("IDiameter", bomUnits.astUnitOfDistance.GetDisplayString(myItem.Diameter, bomUnits.TrimLastZeros, false));
             attrSet.SetAttr("ILength", bomUnits.astUnitOfDistance.GetDisplayString(myItem.BoltLength, bomUnits.TrimLastZeros, false));
             attrSet.AddAttr("IRadius", bomUnits.astUnitOfDistance.GetDisplayString(myItem.Radius, bomUnits.TrimLastZeros, false));
             attrSet.AddAttr("IMaterial", myItem.MaterialName);
             attrSet.AddAttr("ICoating", myItem.CoatingName);
             attrSet.AddAttr("IQuantity", m_nQuantity);
 
-            attrSet.AddAttr("IWeight", bomUnits.astUnitOfDistance.GetDisplayString(m_dfWeight, bomUnits.TrimLastZeros, false));
-            attrSet.AddAttr("ITotalWeight", bomUnits.astUnitOfDistance.GetDisplayString(m_dfTotalWeight, bomUnits.TrimLastZeros, false));
-            attrSet.AddAttr("ITotalExactWeight", bomUnits.astUnitOfDistance.GetDisplayString(m_dfTotalExactWeight, bomUnits.TrimLastZeros, false));
-            attrSet.AddAttr("IUnitWeight", bomUnits.astUnitOfDistance.GetDisplayString(m_dfWeight, bomUnits.TrimLastZeros, false));
-            attrSet.AddAttr("IUnitExactWeight", bomUnits.astUnitOfDistance.GetDisplayString(m_dfExactWeight, bomUnits.TrimLastZeros, false));
-            attrSet.AddAttr("IGlobalWeight", bomUnits.astUnitOfDistance.GetDisplayString(m_dfGroupWeight, bomUnits.TrimLastZeros, false));
-            attrSet.AddAttr("IGlobalExactWeight", bomUnits.astUnitOfDistance.GetDisplayString(m_dfGroupExactWeight, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("IWeight", bomUnits.astUnitOfWeight.GetDisplayString(m_dfWeight, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("ITotalWeight", bomUnits.astUnitOfWeight.GetDisplayString(m_dfTotalWeight, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("ITotalExactWeight", bomUnits.astUnitOfWeight.GetDisplayString(m_dfTotalExactWeight, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("IUnitWeight", bomUnits.astUnitOfWeight.GetDisplayString(m_dfWeight, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("IUnitExactWeight", bomUnits.astUnitOfWeight.GetDisplayString(m_dfExactWeight, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("IGlobalWeight", bomUnits.astUnitOfWeight.GetDisplayString(m_dfGroupWeight, bomUnits.TrimLastZeros, false));
+            attrSet.AddAttr("IGlobalExactWeight", bomUnits.astUnitOfWeight.GetDisplayString(m_dfGroupExactWeight, bomUnits.TrimLastZeros, false));
             attrSet.AddAttr("IGlobalQuantity", m_nGroupQuantity);
 
             //userAttrValues
