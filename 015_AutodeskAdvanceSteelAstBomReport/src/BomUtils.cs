@@ -155,15 +155,15 @@ namespace Autodesk.AdvanceSteel.AstBomReport
             }
           }
           // With equal prefixes the length decides, and ascending order puts the shorter string
-          // first. Example: "A1" against "A1B" gives 3 - 2 = 1. The raw length difference is
-          // returned, so the result can be greater than 1.
+          // first. Example: "A1" against "A1B" gives 3 - 2 = 1. Only the sign of the length
+          // difference is returned, so the result is 1, -1 or 0.
           if (bSortUp)
           {
-            return (n2 - n1);
+            return Math.Sign(n2 - n1);
           }
           else
           {
-            return (n1 - n2);
+            return Math.Sign(n1 - n2);
           }
         }
 

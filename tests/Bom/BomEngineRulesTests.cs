@@ -133,6 +133,10 @@ namespace SteelAddOns.Tests.Bom
             Assert.Equal(new[] { "A10", "A2", "A9", "B1", "" }, Column0(Txt(Layout("<Sorting><Sort key='INum' type='1' /></Sorting>"), plates)));
             Assert.Equal(new[] { "A9", "A10", "A2", "B1", "" },
                 Column0(Txt(Layout("<Sorting><Sort key='IName' /><Sort key='ILength' dir='Down' type='2' /></Sorting>"), plates)));
+            // a mark that another one starts with, however much longer that one is
+            string marks = string.Concat(new[] { "A1XYZ", "C", "A1", "B", "A1XY", "A1X" }.Select((num, i) =>
+                $"<Object Id='M{i}' Type='Plate' Num='{num}' Name='PL 1' Length='1' />"));
+            Assert.Equal(new[] { "A1", "A1X", "A1XY", "A1XYZ", "B", "C" }, Column0(Txt(Layout("<Sorting><Sort key='INum' dir='Up' /></Sorting>"), marks)));
         }
 
         /// <summary>
