@@ -106,6 +106,8 @@ namespace Autodesk.AdvanceSteel.AstBomReport
                         if (thisMainPart!= null && otherMainPart != null && thisMainPart.Num == otherMainPart.Num)
                             continue;
                     }
+                    else
+                        continue;
                 }
                 isSimilar = false;
             }
