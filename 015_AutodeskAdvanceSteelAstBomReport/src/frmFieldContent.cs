@@ -11,6 +11,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 	{
 		ASControls.ASStringEdit txtStringEdit1;
 		ARControlWrapper _ctrl;
+		bool _bReadOnly;
 		List<string> allTokens = new List<string>();
 
 		private System.ComponentModel.IContainer components = null;
@@ -30,6 +31,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 			LocalizeGui();
 			_ctrl = fldContent;
 			btnOK.Enabled = !bReadOnly;
+			_bReadOnly = bReadOnly;
 
 			txtStringEdit1 = new ASControls.ASStringEdit();
 			txtStringEdit1.Name = "txtStringEdit1";
@@ -343,8 +345,8 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 			//select first item selection
 			if (TokenList.Items.Count != 0)
 			{
-				btnOK.Enabled = true;
-				txtStringEdit1.EnableControl(true);
+				btnOK.Enabled = !_bReadOnly;
+				txtStringEdit1.EnableControl(!_bReadOnly);
 				TokenList.SelectedIndex = 0;
 			}
 			else
