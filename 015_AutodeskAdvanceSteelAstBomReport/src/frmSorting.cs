@@ -252,6 +252,7 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 				SortTokens.Items.Remove(item); 
 				if (SortTokens.Items.Count > 0)
 				{
+					m_nSelectedItem = -1;
 					SortTokens.SelectedIndex = 0; 
 				}
 			}
@@ -459,6 +460,10 @@ namespace Autodesk.AdvanceSteel.AstBomReport
 		private void SortTokens_DrawItem(object sender, DrawItemEventArgs e)
 		{
 			e.DrawBackground();
+			if (e.Index < 0)
+			{
+				return;
+			}
 
 			System.Drawing.Icon icon = ((SortItem)SortTokens.Items[e.Index]).SortDirection == eSortingDirection.kUp ? UpArrowIcon : DownArrowIcon;
 			// The 16x16 icon sits at the left edge, and the text starts 16 px further right so the

@@ -149,7 +149,9 @@ namespace SteelAddOns.Tests.BomUi
                 On<frmTemplateDesigner>(d => { SelectNode(d, "txtName"); Click(d, "btnField"); }),
                 On<frmFieldContent>(f => { Select(f, "TokenList", "Material"); Click(f, "btnOK"); }),
                 On<frmTemplateDesigner>(d => { SelectNode(d, "Detail"); Click(d, "btnSorting"); }),
-                On<frmSorting>(f => { Select(f, "FreeTokens", "Length"); Click(f, "btnLeft"); Select(f, "SortTokens", "Length"); Click(f, "btnUp"); Click(f, "btnOk"); }),
+                // taking the first entry out again leaves the direction of the next one as it was
+                On<frmSorting>(f => { Select(f, "FreeTokens", "Length"); Click(f, "btnLeft"); Select(f, "SortTokens", "Length"); Click(f, "btnUp");
+                    Click(f, "btnRight"); Select(f, "FreeTokens", "Length"); Click(f, "btnLeft"); Select(f, "SortTokens", "Length"); Click(f, "btnUp"); Click(f, "btnOk"); }),
                 On<frmTemplateDesigner>(d => { Click(d, "btnSave"); Click(d, "btnPreview"); }),
                 On<frmViewerForm>(v => { Click(v, "btnSave"); v.Close(); }),
                 On<frmTemplateDesigner>(d => d.Close()));
