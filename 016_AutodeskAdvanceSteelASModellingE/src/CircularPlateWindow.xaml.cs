@@ -135,15 +135,16 @@ namespace Autodesk.AdvanceSteel.ASModellingExtensions
             try
             {
                 // Append first and let SavePlateValues drop duplicates. If the new preset already
-                // exists, the list does not grow and the last item selected is the last one kept.
-                _arrPlateInfo.Add(CurrentPlateInfo);
+                // exists, the list does not grow and the existing matching item is selected.
+                PlateInfo zSaved = CurrentPlateInfo;
+                _arrPlateInfo.Add(zSaved);
                 SavePlateValues();
                 FillComboParameters();
 
-                int nPos = comboSavedParameters.Items.Count;
-                if (nPos > 0)
+                int nPos = _arrPlateInfo.FindIndex(p => p.OuterDiameter == zSaved.OuterDiameter && p.InnerDiameter == zSaved.InnerDiameter && p.Thickness == zSaved.Thickness);
+                if (nPos >= 0 && nPos < comboSavedParameters.Items.Count)
                 {
-                    comboSavedParameters.SelectedIndex = nPos - 1;
+                    comboSavedParameters.SelectedIndex = nPos;
                 }
             }
             catch (System.Exception)
