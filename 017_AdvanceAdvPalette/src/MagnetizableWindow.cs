@@ -97,7 +97,7 @@ namespace Advance.AdvPalette
                     foreach (var w in allMagnetizableWindows)
                     {
                         IMagnetizableWindow wnd = w as IMagnetizableWindow;
-                        if (wnd != null && w.IsVisible && wnd != m_RealWnd)
+                        if (wnd != null && w.IsVisible && wnd != m_RealWnd && !IsDescendant(wnd))
                         {
                             System.Drawing.Rectangle rcOther = wnd.GetMagnetizationRectangle();
                             if (rcThis.IntersectsWith(rcOther))
@@ -249,6 +249,19 @@ namespace Advance.AdvPalette
             catch (Exception)
             {
             }
+        }
+
+        /// <summary>
+        /// Links hold either a window or its MagnetizableWindow, so windows are matched by Id.
+        /// </summary>
+        private bool IsDescendant(IMagnetizableWindow wnd)
+        {
+            for (IMagnetizableWindow current = MagnetChild; current != null; current = current.MagnetChild)
+            {
+                if (current.Id == wnd.Id)
+                    return true;
+            }
+            return false;
         }
 
         private static IMagnetizableWindow GetLastChild(IMagnetizableWindow wnd)
