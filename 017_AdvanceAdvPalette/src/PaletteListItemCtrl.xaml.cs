@@ -316,10 +316,9 @@ namespace Advance.AdvPalette
 
 					m_animFadeOut.Completed += new EventHandler(animFadeOut_Completed);
 
-					// The same fade-out instance runs on the image and the text, so Completed can
-					// fire more than once per step.
+					// The text gets its own fade-out instance, so Completed fires once per step.
 					rcImage.BeginAnimation(OpacityProperty, m_animFadeOut);
-					tbText.BeginAnimation(OpacityProperty, m_animFadeOut);
+					tbText.BeginAnimation(OpacityProperty, new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime))));
 					m_bRect1FadeOut = true;
 					rcImage2.BeginAnimation(OpacityProperty, m_animFadeIn);
 				}
@@ -570,7 +569,7 @@ namespace Advance.AdvPalette
 						rcImage.Fill = new ImageBrush((BitmapImage)m_arrBitmaps[m_nBitmapIndex]);
 						rcImage.BeginAnimation(OpacityProperty, m_animFadeIn, HandoffBehavior.SnapshotAndReplace);
 						rcImage2.BeginAnimation(OpacityProperty, m_animFadeOut, HandoffBehavior.SnapshotAndReplace);
-						tbText.BeginAnimation(OpacityProperty, m_animFadeOut, HandoffBehavior.SnapshotAndReplace);
+						tbText.BeginAnimation(OpacityProperty, new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime))), HandoffBehavior.SnapshotAndReplace);
 						m_bRect1FadeOut = false;
 					}
 					else
@@ -578,7 +577,7 @@ namespace Advance.AdvPalette
 						rcImage2.Fill = new ImageBrush((BitmapImage)m_arrBitmaps[m_nBitmapIndex]);
 						rcImage2.BeginAnimation(OpacityProperty, m_animFadeIn, HandoffBehavior.SnapshotAndReplace);
 						rcImage.BeginAnimation(OpacityProperty, m_animFadeOut, HandoffBehavior.SnapshotAndReplace);
-						tbText.BeginAnimation(OpacityProperty, m_animFadeOut, HandoffBehavior.SnapshotAndReplace);
+						tbText.BeginAnimation(OpacityProperty, new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime))), HandoffBehavior.SnapshotAndReplace);
 						m_bRect1FadeOut = true;
 					}
 
