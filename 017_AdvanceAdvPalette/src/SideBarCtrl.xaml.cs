@@ -182,8 +182,8 @@ namespace Advance.AdvPalette
         private void UserControl_SizeChanged(object sender, SizeChangedEventArgs e)
         {
             // The grid is kept 5 px narrower than the control, so a 100 px wide bar gives a 95 px
-            // grid; at 4 px or less the grid is set to 0 so the width never goes negative.
-            if (ActualWidth > 4)
+            // grid; at 5 px or less the grid is set to 0 so the width never goes negative.
+            if (ActualWidth > 5)
             {
                 mainGrid.Width = ActualWidth - 5;
             }
