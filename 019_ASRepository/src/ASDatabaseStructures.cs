@@ -172,7 +172,7 @@ namespace ASRepository
                 database = eDatabase.kRules;
             }
             else if (t == typeof(DetAcadSetting) || t == typeof(ClippingType) || t == typeof(DetAcadSetting) || t == typeof(DetailAreaType) ||
-                     t == typeof(DetAnnotationTypeContent) || t == typeof(DetailDepthPosition) || t == typeof(DetailOrientation) || t == typeof(ASDataObjects.AstorBase.DetailOutputFileVersion) ||
+                     t == typeof(DetAnnotationTypeContent) || t == typeof(DetailDepthPosition) || t == typeof(DetailOrientation) || t == typeof(ASDataObjects.AstorDetailsBase.DetailOutputFileVersion) ||
                      t == typeof(DetailProcessScaleOverride) || t == typeof(DetailProcessSelection) || t == typeof(DetailProcessSort) || t == typeof(DetProcStepPrecondition) ||
                      t == typeof(DetailReferenceAxi) || t == typeof(DetailStyleOverride) || t == typeof(DetailVisibilityStatu) || t == typeof(DetExternalObject) || t == typeof(DetExternalObjectPropertyMap) ||
                      t == typeof(DetGeometricRestriction) || t == typeof(DetLeaderStyle) || t == typeof(DetModelType) || t == typeof(DetObjQualifierFilter) || t == typeof(DetObjQualifier) ||

@@ -80,6 +80,7 @@ namespace ASDataObjects.AstorDetailsBase
     public class TextSize { }
     public class BeamPositionCalculation { }
     public class ClippingGap { }
+    public class DetailOutputFileVersion { }
 }
 
 namespace ASDataObjects.AstorKernelEnvironment
