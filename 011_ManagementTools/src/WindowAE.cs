@@ -603,8 +603,8 @@ public partial class WindowAE : UserControl
     {
         string idColumn, nameColumn;
         // The out parameters are taken in the opposite order from LoadWashersNuts, so here the id
-        // column is displayed and the name column is the value; the selected key from the side
-        // list must match that value column.
+        // column is displayed and the name column is the value; the key from the side list is an
+        // id, so it is found in the view sorted by the displayed column.
         DataTable table = astBase.getWashersOrNutTable(type, out nameColumn, out idColumn);
 
         if (table != null)
@@ -615,7 +615,7 @@ public partial class WindowAE : UserControl
             cboWNTypes.DisplayMemberPath = nameColumn;
             cboWNTypes.SelectedValuePath = idColumn;
 
-            cboWNTypes.SelectedValue = key;
+            cboWNTypes.SelectedIndex = table.DefaultView.Find(key);
         }
     }
 
