@@ -63,16 +63,22 @@ public partial class MTMessageBox : Window
     private System.Windows.Media.Imaging.BitmapSource convertBitmapToBitmapSource(System.Drawing.Bitmap bmp)
     {
         //Local variables declarations.
+        IntPtr hBitmap = bmp.GetHbitmap();
         System.Windows.Media.Imaging.BitmapSource bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap
             (
-                bmp.GetHbitmap(),
+                hBitmap,
                 IntPtr.Zero,
                 Int32Rect.Empty,
                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions()
             );
+        //The GDI bitmap is a copy that the bitmap source no longer needs
+        DeleteObject(hBitmap);
         //Return
         return bitmapSource;
     }
+
+    [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+    private static extern bool DeleteObject(IntPtr hObject);
     #endregion
 
     /// <summary>
