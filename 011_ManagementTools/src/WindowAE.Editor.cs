@@ -9,7 +9,7 @@ namespace ManagementTools
 {
     /// <summary>
     /// Anchor editor: the constructor, the tables it edits, its prompts and the selection, "new",
-    /// set and apply handlers that InitializeComponent (WindowAE.2.cs) joins.
+    /// set and apply handlers that InitializeComponent (WindowAE.Controls.cs) joins.
     /// </summary>
     public partial class WindowAE : UserControl
     {
