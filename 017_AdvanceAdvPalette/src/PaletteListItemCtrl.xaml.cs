@@ -26,6 +26,9 @@ namespace Advance.AdvPalette
 
 		private DoubleAnimation m_animFadeOut = new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime)));
 		private DoubleAnimation m_animFadeIn = new DoubleAnimation(1.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime)));
+		// The text fades out with an instance of its own, so m_animFadeOut's Completed fires once
+		// per step.
+		private DoubleAnimation m_animTextFadeOut = new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime)));
 		private DoubleAnimation m_animShake;
 
 		private PaletteItem m_PaletteItem;
@@ -316,9 +319,8 @@ namespace Advance.AdvPalette
 
 					m_animFadeOut.Completed += new EventHandler(animFadeOut_Completed);
 
-					// The text gets its own fade-out instance, so Completed fires once per step.
 					rcImage.BeginAnimation(OpacityProperty, m_animFadeOut);
-					tbText.BeginAnimation(OpacityProperty, new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime))));
+					tbText.BeginAnimation(OpacityProperty, m_animTextFadeOut);
 					m_bRect1FadeOut = true;
 					rcImage2.BeginAnimation(OpacityProperty, m_animFadeIn);
 				}
@@ -569,7 +571,7 @@ namespace Advance.AdvPalette
 						rcImage.Fill = new ImageBrush((BitmapImage)m_arrBitmaps[m_nBitmapIndex]);
 						rcImage.BeginAnimation(OpacityProperty, m_animFadeIn, HandoffBehavior.SnapshotAndReplace);
 						rcImage2.BeginAnimation(OpacityProperty, m_animFadeOut, HandoffBehavior.SnapshotAndReplace);
-						tbText.BeginAnimation(OpacityProperty, new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime))), HandoffBehavior.SnapshotAndReplace);
+						tbText.BeginAnimation(OpacityProperty, m_animTextFadeOut, HandoffBehavior.SnapshotAndReplace);
 						m_bRect1FadeOut = false;
 					}
 					else
@@ -577,7 +579,7 @@ namespace Advance.AdvPalette
 						rcImage2.Fill = new ImageBrush((BitmapImage)m_arrBitmaps[m_nBitmapIndex]);
 						rcImage2.BeginAnimation(OpacityProperty, m_animFadeIn, HandoffBehavior.SnapshotAndReplace);
 						rcImage.BeginAnimation(OpacityProperty, m_animFadeOut, HandoffBehavior.SnapshotAndReplace);
-						tbText.BeginAnimation(OpacityProperty, new DoubleAnimation(0.0, new Duration(new TimeSpan(0, 0, 0, 0, m_nAnimationTime))), HandoffBehavior.SnapshotAndReplace);
+						tbText.BeginAnimation(OpacityProperty, m_animTextFadeOut, HandoffBehavior.SnapshotAndReplace);
 						m_bRect1FadeOut = true;
 					}
 
