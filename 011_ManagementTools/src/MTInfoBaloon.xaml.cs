@@ -89,7 +89,7 @@ namespace ManagementTools
         }
 
         [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-        private static extern bool DeleteObject(IntPtr hObject);
+        internal static extern bool DeleteObject(IntPtr hObject);
 
         BitmapSource convertBitmapToBitmapSource(System.Drawing.Bitmap bmp)
         {

@@ -72,13 +72,10 @@ public partial class MTMessageBox : Window
                 System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions()
             );
         //The GDI bitmap is a copy that the bitmap source no longer needs
-        DeleteObject(hBitmap);
+        MTInfoBaloon.DeleteObject(hBitmap);
         //Return
         return bitmapSource;
     }
-
-    [System.Runtime.InteropServices.DllImport("gdi32.dll")]
-    private static extern bool DeleteObject(IntPtr hObject);
     #endregion
 
     /// <summary>
