@@ -249,12 +249,15 @@ namespace ManagementTools
                 return;
               }
               // The old name is read only after every check has passed. The rename is then done on
-              // the standard, and the list is reloaded with the old key selected.
+              // the standard, the cached settings are reloaded under the new name, and the list is
+              // reloaded with the new name selected.
               string selItem = lb.SelectedValue.ToString();
               astBase.RenameStudFromStandard(selItem, s);
+              StudSettings = astBase.GetSetBoltsTable();
+              StudSettingsConv = astBase.GetConvertedSetBoltsTable(MTUnits.Instance.Units);
 
               LoadBolts();
-              loadBoltNames(selItem);
+              loadBoltNames(s);
             }
           }
         }
@@ -1292,7 +1295,7 @@ namespace ManagementTools
     {
       if (!IsNewStud)
       {
-        if (cboStudGrade.SelectedIndex != -1)
+        if (cboStudName.SelectedIndex != -1 && cboStudGrade.SelectedIndex != -1)
         {
           // 0 is the value to restore when no diameter was chosen.
           double d = 0;

@@ -348,7 +348,7 @@ namespace ManagementTools
 
         /// <summary>
         /// Writes 1 or 0 as a DWORD. If the Content key is absent, ProductSpecific and Content are
-        /// created under the language key, which must already exist for the write to succeed.
+        /// created under the language key, which is created too when it does not exist yet.
         /// </summary>
         private void SetSwitchContentStatus(bool bVal)
         {
@@ -369,7 +369,7 @@ namespace ManagementTools
             }
             else // Create key
             {
-                using (RegistryKey markupKey = Registry.CurrentUser.OpenSubKey(stringForENU_KRKU, true))
+                using (RegistryKey markupKey = Registry.CurrentUser.CreateSubKey(stringForENU_KRKU))
                 {
                     using (RegistryKey subKey = markupKey.CreateSubKey("ProductSpecific"))
                     {
